@@ -260,7 +260,7 @@ namespace System.Collections
 
         public void Sort(IComparer comparer)
         {
-            m_list.Sort(new IComparerWrapper(comparer));
+            m_list.Sort(comparer != null ? new ObjectComparerWrapper(comparer) : null);
         }
 
         public void InsertRange(int index, ICollection c)
@@ -344,7 +344,7 @@ namespace System.Collections
 
         /// <summary>
         /// Adapts a non-generic IComparer to IComparer&lt;object&gt; so that
-        /// List&lt;object&gt;.BinarySearch can use it.
+        /// List&lt;object&gt;.Sort and BinarySearch can use it.
         /// </summary>
         private sealed class ObjectComparerWrapper : IComparer<object>
         {

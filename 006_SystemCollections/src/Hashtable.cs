@@ -82,7 +82,7 @@ namespace System.Collections
 
         public Hashtable(Hashtable other)
         {
-            m_dict = new Dictionary<object, object>(other.m_dict);
+            m_dict = new Dictionary<object, object>(other.m_dict, other.m_dict.Comparer);
         }
 
         public Hashtable(IEqualityComparer comparer)
@@ -295,13 +295,11 @@ namespace System.Collections
         }
 
         /// <summary>
-        /// Looks up the key's stored value and hashes the value, not the key. An absent key throws
-        /// KeyNotFoundException, and a null stored value throws NullReferenceException.
+        /// Hashes the key through the table's comparer, whether or not the key is stored.
         /// </summary>
         internal virtual int GetHash(object key)
         {
-            object value = m_dict[key];
-            return value.GetHashCode();
+            return m_dict.Comparer.GetHashCode(key);
         }
 
         /// <summary>

@@ -31,30 +31,30 @@ namespace UnityEngine.Internal
 
 namespace UnityEngine.Internal.Types
 {
-	public sealed class ColorBinding : UnityTypeBinding
+	public sealed class ColorBinding : UnityTypeFactoryBase
 	{
         public ColorBinding() {}
         public override object CreateInstance() {return new global::Prime31.WinPhoneEssentials.Color( (uint)0U );}	}
-	public sealed class CycleTileDataBinding : UnityTypeBinding
+	public sealed class CycleTileDataBinding : UnityTypeFactoryBase
 	{
         public override object CreateInstance() {return new global::Prime31.WinPhoneEssentials.CycleTileData( (uint)0U );}	}
-	public sealed class FlipTileDataBinding : UnityTypeBinding
+	public sealed class FlipTileDataBinding : UnityTypeFactoryBase
 	{
         public override object CreateInstance() {return new global::Prime31.WinPhoneEssentials.FlipTileData( (uint)0U );}	}
-	public sealed class IconicTileDataBinding : UnityTypeBinding
+	public sealed class IconicTileDataBinding : UnityTypeFactoryBase
 	{
         /// <summary>
         /// This goes through the dummy constructor, which skips the public one, so isWideCapable
         /// stays false here, unlike a tile made with new IconicTileData().
         /// </summary>
         public override object CreateInstance() {return new global::Prime31.WinPhoneEssentials.IconicTileData( (uint)0U );}	}
-	public sealed class ShellTileDataBinding : UnityTypeBinding
+	public sealed class ShellTileDataBinding : UnityTypeFactoryBase
 	{
         /// <summary>
         /// ShellTileData is abstract and cannot be constructed, so this id always yields null.
         /// </summary>
         public override object CreateInstance() {return null;}	}
-	public sealed class StandardTileDataBinding : UnityTypeBinding
+	public sealed class StandardTileDataBinding : UnityTypeFactoryBase
 	{
         public override object CreateInstance() {return new global::Prime31.WinPhoneEssentials.StandardTileData( (uint)0U );}	}
 }

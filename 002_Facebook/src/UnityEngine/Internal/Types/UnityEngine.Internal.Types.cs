@@ -4,27 +4,27 @@ namespace UnityEngine.Internal.Types
     /// Each binding lets the native runtime build a managed object by type. Every created object
     /// gets UIntPtr.Zero, so it starts with no native pointer attached.
     /// </summary>
-    public sealed class FBResultBinding : UnityEngine.Internal.__n0b3ddcca6940037450863792 { public override object CreateInstance () { return new global::FBResult(global::System.UIntPtr.Zero); } }
-    public sealed class AbstractFacebookBinding : UnityEngine.Internal.__n0b3ddcca6940037450863792 { public override object CreateInstance () { return new global::Facebook.AbstractFacebook(global::System.UIntPtr.Zero); } }
-    public sealed class AsyncRequestStringBinding : UnityEngine.Internal.__n0b3ddcca6940037450863792 { public override object CreateInstance() { return new global::Facebook.AsyncRequestString(global::System.UIntPtr.Zero); } }
-    public sealed class FBAppEventNameBinding : UnityEngine.Internal.__n0b3ddcca6940037450863792 { public FBAppEventNameBinding() {} public override object CreateInstance() { return new global::Facebook.FBAppEventName(global::System.UIntPtr.Zero); } }
-    public sealed class FBAppEventParameterNameBinding : UnityEngine.Internal.__n0b3ddcca6940037450863792 { public FBAppEventParameterNameBinding() {} public override object CreateInstance() { return new global::Facebook.FBAppEventParameterName(global::System.UIntPtr.Zero); } }
+    public sealed class FBResultBinding : UnityEngine.Internal.UnityTypeFactoryBase { public override object CreateInstance () { return new global::FBResult(global::System.UIntPtr.Zero); } }
+    public sealed class AbstractFacebookBinding : UnityEngine.Internal.UnityTypeFactoryBase { public override object CreateInstance () { return new global::Facebook.AbstractFacebook(global::System.UIntPtr.Zero); } }
+    public sealed class AsyncRequestStringBinding : UnityEngine.Internal.UnityTypeFactoryBase { public override object CreateInstance() { return new global::Facebook.AsyncRequestString(global::System.UIntPtr.Zero); } }
+    public sealed class FBAppEventNameBinding : UnityEngine.Internal.UnityTypeFactoryBase { public FBAppEventNameBinding() {} public override object CreateInstance() { return new global::Facebook.FBAppEventName(global::System.UIntPtr.Zero); } }
+    public sealed class FBAppEventParameterNameBinding : UnityEngine.Internal.UnityTypeFactoryBase { public FBAppEventParameterNameBinding() {} public override object CreateInstance() { return new global::Facebook.FBAppEventParameterName(global::System.UIntPtr.Zero); } }
     /// <summary>
     /// Placeholder binder with no CreateInstance override. It only keeps this type registered under
     /// its name.
     /// </summary>
-    public sealed class ReservedTypeBinder1 : UnityEngine.Internal.__n0b3ddcca6940037450863792 { public ReservedTypeBinder1() {} }
-    public sealed class FBComponentFactoryBinding : UnityEngine.Internal.__n0b3ddcca6940037450863792 { public override object CreateInstance () { return new global::Facebook.FBComponentFactory(global::System.UIntPtr.Zero); } }
-    public sealed class ReservedTypeBinder2 : UnityEngine.Internal.__n0b3ddcca6940037450863792 { public ReservedTypeBinder2() {} }
-    public sealed class ReservedTypeBinder3 : UnityEngine.Internal.__n0b3ddcca6940037450863792 { public ReservedTypeBinder3() {} }
-    public sealed class HttpMethodBinding : UnityEngine.Internal.__n0b3ddcca6940037450863792 { public override object CreateInstance () { return new global::Facebook.HttpMethod(global::System.UIntPtr.Zero); } }
+    public sealed class ReservedTypeBinder1 : UnityEngine.Internal.UnityTypeFactoryBase { public ReservedTypeBinder1() {} }
+    public sealed class FBComponentFactoryBinding : UnityEngine.Internal.UnityTypeFactoryBase { public override object CreateInstance () { return new global::Facebook.FBComponentFactory(global::System.UIntPtr.Zero); } }
+    public sealed class ReservedTypeBinder2 : UnityEngine.Internal.UnityTypeFactoryBase { public ReservedTypeBinder2() {} }
+    public sealed class ReservedTypeBinder3 : UnityEngine.Internal.UnityTypeFactoryBase { public ReservedTypeBinder3() {} }
+    public sealed class HttpMethodBinding : UnityEngine.Internal.UnityTypeFactoryBase { public override object CreateInstance () { return new global::Facebook.HttpMethod(global::System.UIntPtr.Zero); } }
     /// <summary>
     /// Static entry points that native code calls into the plugin. Each gets the target as a GC
     /// handle and its arguments as an array of 8-byte slots, one slot per argument in declaration
     /// order. A slot holds either a UTF-16 string pointer, a GC handle or a raw value. Reordering
     /// parameters on either side silently misreads them.
     /// </summary>
-    public sealed class FacebookCallBridge : UnityEngine.Internal.__n0b3ddcca6940037450863792
+    public sealed class FacebookCallBridge : UnityEngine.Internal.UnityTypeFactoryBase
     {
         /// <summary>
         /// The void calls return -1, so native code gets no handle back. A zero string pointer
@@ -175,8 +175,8 @@ namespace UnityEngine.Internal.Types
             return -1;
         }
     }
-    public sealed class ReservedTypeBinder4 : UnityEngine.Internal.__n0b3ddcca6940037450863792 { public ReservedTypeBinder4() {} }
-    public sealed class ReservedTypeBinder5 : UnityEngine.Internal.__n0b3ddcca6940037450863792 { public ReservedTypeBinder5() {} }
-    public sealed class IntegratedPluginCanvasLocationBinding : UnityEngine.Internal.__n0b3ddcca6940037450863792 { public override object CreateInstance () { return new global::Facebook.IntegratedPluginCanvasLocation(global::System.UIntPtr.Zero); } }
-    public sealed class OGActionTypeBinding : UnityEngine.Internal.__n0b3ddcca6940037450863792 { public override object CreateInstance () { return new global::Facebook.OGActionType(global::System.UIntPtr.Zero); } }
+    public sealed class ReservedTypeBinder4 : UnityEngine.Internal.UnityTypeFactoryBase { public ReservedTypeBinder4() {} }
+    public sealed class ReservedTypeBinder5 : UnityEngine.Internal.UnityTypeFactoryBase { public ReservedTypeBinder5() {} }
+    public sealed class IntegratedPluginCanvasLocationBinding : UnityEngine.Internal.UnityTypeFactoryBase { public override object CreateInstance () { return new global::Facebook.IntegratedPluginCanvasLocation(global::System.UIntPtr.Zero); } }
+    public sealed class OGActionTypeBinding : UnityEngine.Internal.UnityTypeFactoryBase { public override object CreateInstance () { return new global::Facebook.OGActionType(global::System.UIntPtr.Zero); } }
 }

@@ -1,0 +1,35 @@
+// The host's part: starts the stand-ins, then makes the calls that the engine and the game's
+// scripts make into each part named on the command line (all by default), printing what came back.
+using System;
+using System.Collections.Generic;
+using Stubs.Internet;
+
+namespace Example
+{
+    internal static partial class Program
+    {
+        private static readonly Dictionary<string, Action> parts = new Dictionary<string, Action>
+        {
+            { "006", SystemCollections },
+        };
+
+        private static int Main(string[] args)
+        {
+            using (new LoopbackInternet())
+            {
+                foreach (string name in args.Length > 0 ? args : new List<string>(parts.Keys).ToArray())
+                {
+                    Action part;
+                    if (!parts.TryGetValue(name, out part))
+                    {
+                        Console.WriteLine("unknown part " + name + "; parts: " + string.Join(" ", parts.Keys));
+                        return 1;
+                    }
+                    Console.WriteLine("== " + name);
+                    part();
+                }
+            }
+            return 0;
+        }
+    }
+}
