@@ -3,6 +3,8 @@
 using System;
 using System.Collections.Generic;
 using Stubs.Internet;
+using Stubs.Phone;
+using Stubs.Services;
 
 namespace Example
 {
@@ -10,13 +12,16 @@ namespace Example
     {
         private static readonly Dictionary<string, Action> parts = new Dictionary<string, Action>
         {
+            { "003", WinPhoneEssentials },
             { "006", SystemCollections },
         };
 
         private static int Main(string[] args)
         {
-            using (new LoopbackInternet())
+            using (var internet = new LoopbackInternet())
             {
+                PhoneHost.Start();
+                PushService.Register(internet);
                 foreach (string name in args.Length > 0 ? args : new List<string>(parts.Keys).ToArray())
                 {
                     Action part;

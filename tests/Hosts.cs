@@ -1,6 +1,8 @@
 using System;
 using System.Net.Http;
 using Stubs.Internet;
+using Stubs.Phone;
+using Stubs.Services;
 using Xunit;
 
 namespace Tests
@@ -11,6 +13,12 @@ namespace Tests
     public sealed class Hosts : IDisposable
     {
         public readonly LoopbackInternet Internet = new LoopbackInternet();
+
+        public Hosts()
+        {
+            PhoneHost.Start();
+            PushService.Register(Internet);
+        }
 
         public void Dispose()
         {

@@ -2,8 +2,8 @@ extern alias SystemCollections;
 
 using System;
 using System.Collections;
-using WinRTBridge;
 using Xunit;
+using static Tests.Bridge;
 using ArrayList = SystemCollections::System.Collections.ArrayList;
 using Hashtable = SystemCollections::System.Collections.Hashtable;
 
@@ -19,32 +19,18 @@ namespace Tests
             }
         }
 
-        private static object Call(Func<long, IntPtr, long> entry, object instance, params long[] slots)
-        {
-            fixed (long* args = slots.Length == 0 ? new long[1] : slots)
-            {
-                long result = entry(GCHandledObjects.ObjectToGCHandle(instance), (IntPtr)args);
-                return result == -1 ? null : GCHandledObjects.GCHandleToObject(result);
-            }
-        }
-
-        private static long H(object value)
-        {
-            return GCHandledObjects.ObjectToGCHandle(value);
-        }
-
         [Fact]
         public void ArrayListAddsInsertsAndRemovesThroughTheBridge()
         {
             var list = new ArrayList();
-            Assert.Equal(0, Call((i, a) => ArrayList.bex(i, (long*)a), list, H("b")));
-            Call((i, a) => ArrayList.bey(i, (long*)a), list, H(new[] { "c", "d" }));
-            Call((i, a) => ArrayList.bfs(i, (long*)a), list, 0, H("a"));
-            Call((i, a) => ArrayList.bft(i, (long*)a), list, 4, H(new ArrayList(new[] { "e", "f" })));
+            Assert.Equal(0, Call(ArrayList.bex, list, H("b")));
+            Call(ArrayList.bey, list, H(new[] { "c", "d" }));
+            Call(ArrayList.bfs, list, 0, H("a"));
+            Call(ArrayList.bft, list, 4, H(new ArrayList(new[] { "e", "f" })));
 
             Assert.Equal(new object[] { "a", "b", "c", "d", "e", "f" }, list.ToArray());
-            Assert.Equal(2, Call((i, a) => ArrayList.bfp(i, (long*)a), list, H("c")));
-            Assert.Equal(new object[] { "b", "c" }, ((ArrayList)Call((i, a) => ArrayList.bfo(i, (long*)a), list, 1, 2)).ToArray());
+            Assert.Equal(2, Call(ArrayList.bfp, list, H("c")));
+            Assert.Equal(new object[] { "b", "c" }, ((ArrayList)Call(ArrayList.bfo, list, 1, 2)).ToArray());
 
             list.Remove("a");
             list.RemoveAt(0);
@@ -106,17 +92,17 @@ namespace Tests
         public void HashtableAddsReadsAndRemovesThroughTheBridge()
         {
             var table = new Hashtable();
-            Call((i, a) => Hashtable.bge(i, (long*)a), table, H("one"), H(1));
-            Call((i, a) => Hashtable.bgw(i, (long*)a), table, H("two"), H(2));
-            Call((i, a) => Hashtable.bgw(i, (long*)a), table, H("two"), H(22));
+            Call(Hashtable.bge, table, H("one"), H(1));
+            Call(Hashtable.bgw, table, H("two"), H(2));
+            Call(Hashtable.bgw, table, H("two"), H(22));
 
-            Assert.Equal(22, Call((i, a) => Hashtable.bgp(i, (long*)a), table, H("two")));
+            Assert.Equal(22, Call(Hashtable.bgp, table, H("two")));
             Assert.Null(table["three"]);
-            Assert.Equal(true, Call((i, a) => Hashtable.bgi(i, (long*)a), table, H("one")));
-            Assert.Equal(true, Call((i, a) => Hashtable.bgj(i, (long*)a), table, H(22)));
-            Assert.Equal("two".GetHashCode(), Call((i, a) => Hashtable.bgu(i, (long*)a), table, H("two")));
+            Assert.Equal(true, Call(Hashtable.bgi, table, H("one")));
+            Assert.Equal(true, Call(Hashtable.bgj, table, H(22)));
+            Assert.Equal("two".GetHashCode(), Call(Hashtable.bgu, table, H("two")));
 
-            Call((i, a) => Hashtable.bgv(i, (long*)a), table, H("one"));
+            Call(Hashtable.bgv, table, H("one"));
             Assert.False(table.ContainsKey("one"));
             Assert.Equal(1, table.Count);
             Assert.Throws<ArgumentException>(() => table.Add("two", 3));
@@ -158,7 +144,7 @@ namespace Tests
         public void SynchronizedWrapsTheSameTable()
         {
             var table = new Hashtable();
-            var synchronized = (Hashtable)Call((i, a) => Hashtable.bgx(i, (long*)a), null, H(table));
+            var synchronized = (Hashtable)Call(Hashtable.bgx, null, H(table));
 
             synchronized["a"] = 1;
 

@@ -143,7 +143,8 @@ namespace Prime31.WinPhoneEssentials
 						Debug.WriteLine( "the chosen image size: " + bytes.Length );
 
 						// The photo is also written under a fixed name, replacing the file from
-						// any earlier call.
+						// any earlier call. The read left the stream at its end, so it is rewound.
+						result.ChosenPhoto.Seek( 0, SeekOrigin.Begin );
 						saveImageToIsolatedStorage( result.ChosenPhoto, "promptForPhotoResult.jpg" );
 						
 						completionHandler( true, bytes );

@@ -99,7 +99,8 @@ namespace Prime31.WinPhoneEssentials
 				var data = new Microsoft.Phone.Shell.CycleTileData()
 				{
 					Title = cycle.title,
-					Count = cycle.count
+					Count = cycle.count,
+					SmallBackgroundImage = uriFromString( cycle.smallBackgroundImage )
 				};
 
 				var uris = new List<Uri>();

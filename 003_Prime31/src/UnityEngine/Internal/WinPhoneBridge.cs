@@ -57,4 +57,13 @@ namespace UnityEngine.Internal.Types
 	public sealed class StandardTileDataBinding : UnityTypeFactoryBase
 	{
         public override object CreateInstance() {return new global::Prime31.WinPhoneEssentials.StandardTileData( (uint)0U );}	}
+	public sealed class t : UnityTypeFactoryBase
+	{
+	}
+	public sealed class u : UnityTypeFactoryBase
+	{
+	}
+	public sealed class TileTypeBinding : UnityTypeFactoryBase
+	{
+        public override object CreateInstance() {return new global::Prime31.WinPhoneEssentials.TileType();}	}
 }
