@@ -12,6 +12,7 @@ namespace Example
     {
         private static readonly Dictionary<string, Action> parts = new Dictionary<string, Action>
         {
+            { "001", Analytics },
             { "003", WinPhoneEssentials },
             { "006", SystemCollections },
         };
@@ -22,6 +23,7 @@ namespace Example
             {
                 PhoneHost.Start();
                 PushService.Register(internet);
+                CollectorService.Register(internet);
                 foreach (string name in args.Length > 0 ? args : new List<string>(parts.Keys).ToArray())
                 {
                     Action part;

@@ -18,6 +18,7 @@ namespace Tests
         {
             PhoneHost.Start();
             PushService.Register(Internet);
+            CollectorService.Register(Internet);
         }
 
         public void Dispose()

@@ -3,6 +3,9 @@ using System;
 
 namespace Analytics {
     class ExtendedPropertyAccess {
+        protected internal ExtendedPropertyAccess(UIntPtr dummy) {
+        }
+
         /// <summary>
         /// Returns false and a null entry when the platform has no device property with this name.
         /// </summary>

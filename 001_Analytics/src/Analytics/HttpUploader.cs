@@ -15,6 +15,14 @@ namespace Analytics
         private byte[] RequestData;
         private ResponseCallback Success;
 
+        public HttpUploader()
+        {
+        }
+
+        protected internal HttpUploader(UIntPtr dummy)
+        {
+        }
+
         public void Upload(Uri Url, byte[] Data, ResponseCallback OnSuccess)
         {
             Logger.Log("Posting " + Url.AbsoluteUri + " : " + Data.Length);

@@ -12,18 +12,18 @@ namespace Analytics
         private const int MaxNameLength = 255;
         private const int MaxTagCount = 10;
         private string name;
-        private List<ProxyType15> tags;
+        private List<EventParameter> tags;
         private DateTime sessionStartTime;
         private DateTime startTime;
         private DateTime endTime;
         private bool timed;
 
         public ITimedRecord()
-            : this(string.Empty, false, new List<ProxyType15>())
+            : this(string.Empty, false, new List<EventParameter>())
         {
         }
 
-        public ITimedRecord(string name, bool timed, List<ProxyType15> tags)
+        public ITimedRecord(string name, bool timed, List<EventParameter> tags)
         {
             SessionStartTime = DateTime.MinValue;
             StartTime = DateTime.Now;
@@ -33,10 +33,10 @@ namespace Analytics
             Name = name;
             Timed = timed;
 
-            List<ProxyType15> list = (tags);
+            List<EventParameter> list = (tags);
             if (tags == null)
             {
-                list = new List<ProxyType15>();
+                list = new List<EventParameter>();
             }
             Tags = list;
         }
@@ -79,12 +79,12 @@ namespace Analytics
             get { return ((this.EndTime > this.StartTime) ? ((long)this.EndTime.Subtract(this.StartTime).TotalMilliseconds) : 0); }
         }
 
-        public List<ProxyType15> Tags
+        public List<EventParameter> Tags
         {
             get { return this.tags; }
             set
             {
-                this.tags = (value ?? new List<ProxyType15>());
+                this.tags = (value ?? new List<EventParameter>());
 
                 // This keeps the first ten tags and shortens the caller's list in place, because
                 // the list is stored rather than copied.
@@ -100,7 +100,7 @@ namespace Analytics
             // The read order must match ReceiveResponse exactly: name, tags, start offset, then
             // duration.
             Name = reader.ReadString();
-            Tags = reader.ReadRecordList<ProxyType15>();
+            Tags = reader.ReadRecordList<EventParameter>();
 
             // SessionStartTime must be set before loading, because the stored start is only an
             // offset from it. Example: session start 10:00:00 plus 1500 ms gives 10:00:01.5.
@@ -116,7 +116,7 @@ namespace Analytics
         public void ReceiveResponse(IDataWriter writer)
         {
             writer.Write(Name);
-            writer.WriteList<ProxyType15>(Tags);
+            writer.WriteList<EventParameter>(Tags);
 
             IDataWriter offsetWriter = writer;
             DateTime start = this.StartTime;
@@ -127,8 +127,9 @@ namespace Analytics
             TimeSpan offset = startUtc.Subtract(sessionStart.ToUniversalTime());
             offsetWriter.Write((long)offset.TotalMilliseconds);
 
-            // Example: a start of 10:00:01 and an end of 10:00:03.25 write 2250.
-            writer.Write(((long)this.EndTime.ToUniversalTime().Subtract(this.StartTime.ToUniversalTime()).TotalMilliseconds));
+            // Example: a start of 10:00:01 and an end of 10:00:03.25 write 2250; an unfinished timed
+            // event writes 0.
+            writer.Write(DurationMilliseconds);
         }
 
         protected internal ITimedRecord (nuint dummy) {}
@@ -149,7 +150,7 @@ namespace Analytics
         /// cap.
         /// </summary>
         public unsafe static long SetName (long instance, long* args) { ((global::Analytics.ITimedRecord)global::WinRTBridge.GCHandledObjects.GCHandleToObject (instance)).Name = global::System.Runtime.InteropServices.Marshal.PtrToStringUni (*((System.IntPtr*)args)); return -1; }
-        public unsafe static long SetTags (long instance, long* args) { ((global::Analytics.ITimedRecord)global::WinRTBridge.GCHandledObjects.GCHandleToObject (instance)).Tags = (global::System.Collections.Generic.List<global::Analytics.ProxyType15>)global::WinRTBridge.GCHandledObjects.GCHandleToObject (*args); return -1; }
+        public unsafe static long SetTags (long instance, long* args) { ((global::Analytics.ITimedRecord)global::WinRTBridge.GCHandledObjects.GCHandleToObject (instance)).Tags = (global::System.Collections.Generic.List<global::Analytics.EventParameter>)global::WinRTBridge.GCHandledObjects.GCHandleToObject (*args); return -1; }
         public unsafe static long SetEndTime (long instance, long* args) { ((global::Analytics.ITimedRecord)global::WinRTBridge.GCHandledObjects.GCHandleToObject (instance)).EndTime = *(global::System.DateTime*)(*((System.IntPtr*)args)); return -1; }
         public unsafe static long SetSessionStartTime (long instance, long* args) { ((global::Analytics.ITimedRecord)global::WinRTBridge.GCHandledObjects.GCHandleToObject (instance)).SessionStartTime = *(global::System.DateTime*)(*((System.IntPtr*)args)); return -1; }
         public unsafe static long SetStartTime (long instance, long* args) { ((global::Analytics.ITimedRecord)global::WinRTBridge.GCHandledObjects.GCHandleToObject (instance)).StartTime = *(global::System.DateTime*)(*((System.IntPtr*)args)); return -1; }

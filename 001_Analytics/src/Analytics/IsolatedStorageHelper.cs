@@ -19,6 +19,9 @@ namespace Analytics
 
         IsolatedStorageFile fileSystem;
 
+        protected internal IsolatedStorageHelper(UIntPtr dummy) {
+        }
+
         IsolatedStorageFile FileSystem
         {
             get {
@@ -56,7 +59,7 @@ namespace Analytics
                 return new string[0];
             }
 
-            directory += "f";
+            directory += "*";
 
             IEnumerable<string> files = string.IsNullOrEmpty(directory) ? instance.FileSystem.GetFileNames() : instance.FileSystem.GetFileNames(directory);
 

@@ -12,7 +12,11 @@ namespace Analytics
             Error
         }
 
-        public static readonly string Prefix = StringTable.c3fd479d16aeaa3d5fd20f1dd6077b90e(2555);
+        public static readonly string Prefix = StringTable.Get(2555);
+
+        protected internal Logger(UIntPtr dummy)
+        {
+        }
 
         public static void Log(string Message)
         {
@@ -20,19 +24,24 @@ namespace Analytics
         }
 
         /// <summary>
-        /// The body is empty, so every message at any level is discarded.
+        /// Writes the message to the debug output with the prefix, the level and the caller.
         /// </summary>
         public static void Log(LogLevel LogLevel, string Message)
         {
+            System.Diagnostics.Debug.WriteLine(Prefix + " " + LogLevel + " " + GetCallerName() + ": " + Message);
         }
 
         public static void LogIf(bool Condition)
         {
-            LogIf(Condition, StringTable.c3fd479d16aeaa3d5fd20f1dd6077b90e(2503));
+            LogIf(Condition, StringTable.Get(2503));
         }
 
         public static void LogIf(bool Condition, string Message)
         {
+            if (Condition)
+            {
+                Log(Message);
+            }
         }
 
         private static string GetCallerName()

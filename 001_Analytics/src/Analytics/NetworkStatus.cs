@@ -4,6 +4,10 @@ namespace Analytics
 {
     internal class NetworkStatus
     {
+        protected internal NetworkStatus(System.UIntPtr dummy)
+        {
+        }
+
         public static ResponseCode GetConnectionType()
         {
             Logger.Log("Get Network Status");

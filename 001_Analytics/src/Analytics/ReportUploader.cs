@@ -16,7 +16,7 @@ using WinRTBridge;
 
         private System.Collections.Generic.IEnumerable<string> reportedSessionNames;
 
-        private string endpointUrl = StringTable.c3fd479d16aeaa3d5fd20f1dd6077b90e(4840);
+        private string endpointUrl = DefaultEndpoint;
         /// <summary>
         /// The minimum interval between posts is three minutes.
         /// </summary>
@@ -92,10 +92,10 @@ using WinRTBridge;
                             // This sequence is lazy and still points at the list. It is enumerated
                             // later, for the log line and in HandleResponse, so those names are
                             // the ones marked as sent once the server answers OK.
-                            this.reportedSessionNames = list.Select(session => session.cfc55ca110d616454360f22d3338ca3fd);
+                            this.reportedSessionNames = list.Select(session => session.SessionId);
 
                             lastSession = list[list.Count - 1];
-                            Logger.Log("At index " + lastSession.cfc55ca110d616454360f22d3338ca3fd);
+                            Logger.Log("At index " + lastSession.SessionId);
                         }
                         else
                         {
@@ -114,7 +114,7 @@ using WinRTBridge;
                         // current session. If SessionManager.Instance or its CurrentSession is
                         // null, the exception is caught below and nothing is posted.
                         startTime = (lastSession == null ||
-                                     SessionManager.Instance.CurrentSession.cfc55ca110d616454360f22d3338ca3fd.Equals(SessionSettings.CurrentSessionStoreName))
+                                     SessionManager.Instance.CurrentSession.SessionId.Equals(SessionSettings.CurrentSessionStoreName))
                                         ? SessionManager.Instance.CurrentSession.StartTime : lastSession.StartTime;
                         sessionAppVersion = (lastSession == null)
                                                 ? SessionManager.Instance.CurrentSession.AppVersion : lastSession.AppVersion;
@@ -168,7 +168,7 @@ using WinRTBridge;
                 // This drops the session still being recorded under the current store name, so an
                 // unfinished session is never reported. If that name is empty, nothing is
                 // filtered.
-                list = list.Where(session => !session.cfc55ca110d616454360f22d3338ca3fd.Equals(SessionSettings.CurrentSessionStoreName)).ToList();
+                list = list.Where(session => !session.SessionId.Equals(SessionSettings.CurrentSessionStoreName)).ToList();
             }
 
             return list;
@@ -234,12 +234,12 @@ using WinRTBridge;
 
         private static string GetSessionKey(Session session)
         {
-            return session.cfc55ca110d616454360f22d3338ca3fd;
+            return session.SessionId;
         }
 
         private static bool IsNotCurrentSession(Session session)
         {
-            return !session.cfc55ca110d616454360f22d3338ca3fd.Equals(SessionSettings.CurrentSessionStoreName);
+            return !session.SessionId.Equals(SessionSettings.CurrentSessionStoreName);
         }
 
         /// <summary>

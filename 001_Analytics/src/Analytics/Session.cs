@@ -72,6 +72,10 @@ namespace Analytics
             this.errorLogs = new List<ErrorRecord>();
         }
 
+        protected internal Session(UIntPtr dummy)
+        {
+        }
+
         public string SessionId
         {
             get
@@ -332,7 +336,11 @@ namespace Analytics
             this.NumErrors = storageSession.ReadInt32();
 
             this.ErrorLogs = storageSession.ReadRecordList<ErrorRecord>();
-            
+
+            // Consumes the Reserved field written last by ReceiveResponse, so a session that
+            // follows in the same stream starts at the right offset.
+            storageSession.ReadUInt16();
+
             Logger.Log("Session loaded");
         }
         

@@ -12,7 +12,7 @@ namespace Analytics
             // The storage directory is created once here, so every later save, list and remove can
             // assume it exists.
             IsolatedStorageHelper.EnsureDirectory(
-                StringTable.c3fd479d16aeaa3d5fd20f1dd6077b90e(3680));
+                StringTable.Get(3680));
         }
 
         /// <summary>
@@ -20,6 +20,14 @@ namespace Analytics
         /// </summary>
         private static readonly SessionTracker instance =
             new SessionTracker();
+
+        /// <summary>
+        /// An explicit type constructor makes the instance above (and so the storage directory)
+        /// exist before any static method runs, not only once Instance is read.
+        /// </summary>
+        static SessionTracker()
+        {
+        }
 
         public static SessionTracker Instance
         {
@@ -36,7 +44,7 @@ namespace Analytics
         public void Trace()
         {
             Logger.Log(
-                StringTable.c3fd479d16aeaa3d5fd20f1dd6077b90e(3589));
+                StringTable.Get(3589));
         }
 
         /// <summary>
@@ -47,8 +55,8 @@ namespace Analytics
         {
             return IsolatedStorageHelper.LoadAllObjects<
                         Session>(
-                StringTable.c3fd479d16aeaa3d5fd20f1dd6077b90e(3680),
-                StringTable.c3fd479d16aeaa3d5fd20f1dd6077b90e(1353));
+                StringTable.Get(3680),
+                Session.SessionPrefix);
         }
 
         /// <summary>
@@ -60,20 +68,20 @@ namespace Analytics
         {
             string[] files =
                 IsolatedStorageHelper.ListFiles(
-                StringTable.c3fd479d16aeaa3d5fd20f1dd6077b90e(3680),
-                StringTable.c3fd479d16aeaa3d5fd20f1dd6077b90e(1353));
+                StringTable.Get(3680),
+                Session.SessionPrefix);
 
             // With no stored files this returns null instead of indexing an empty array.
             if (System.Linq.Enumerable.Count(files) > 0)
             {
                 Logger.Log(
-                    StringTable.c3fd479d16aeaa3d5fd20f1dd6077b90e(3693) +
+                    StringTable.Get(3693) +
                     files[System.Linq.Enumerable.Count(files) - 1]);
                 // The last entry in the listing is taken as the latest, so this depends on the
                 // order in which the helper lists files.
                 return IsolatedStorageHelper.LoadObject<
                     Session>(
-                        StringTable.c3fd479d16aeaa3d5fd20f1dd6077b90e(3680),
+                        StringTable.Get(3680),
                         files[System.Linq.Enumerable.Count(files) - 1]);
             }
 
@@ -91,8 +99,8 @@ namespace Analytics
             session.EndTime =
                 System.DateTime.Now;
             IsolatedStorageHelper.SaveObject(
-                StringTable.c3fd479d16aeaa3d5fd20f1dd6077b90e(3680),
-                session.cfc55ca110d616454360f22d3338ca3fd,
+                StringTable.Get(3680),
+                session.SessionId,
                 session);
             // Pruning runs after the save, so the session just ended is counted toward the
             // maximum.
@@ -106,9 +114,9 @@ namespace Analytics
         public static void AddName(string name)
         {
             Logger.Log(
-                StringTable.c3fd479d16aeaa3d5fd20f1dd6077b90e(3708) + name);
+                StringTable.Get(3708) + name);
             IsolatedStorageHelper.RemoveFile(
-                StringTable.c3fd479d16aeaa3d5fd20f1dd6077b90e(3680),
+                StringTable.Get(3680),
                 name);
         }
 
@@ -124,15 +132,15 @@ namespace Analytics
                     new System.Collections.Generic.List<Session>();
             string[] files =
                 IsolatedStorageHelper.ListFiles(
-                    StringTable.c3fd479d16aeaa3d5fd20f1dd6077b90e(3680),
-                    StringTable.c3fd479d16aeaa3d5fd20f1dd6077b90e(1353));
+                    StringTable.Get(3680),
+                    Session.SessionPrefix);
 
             // An empty listing yields an empty list, never null.
             foreach (var file in files)
             {
                 byte[] bytes =
                     IsolatedStorageHelper.ReadBytes(
-                        StringTable.c3fd479d16aeaa3d5fd20f1dd6077b90e(3680),
+                        StringTable.Get(3680),
                         file);
                 sessions.Add(
                     IsolatedStorageHelper.FromBytes<
@@ -155,8 +163,8 @@ namespace Analytics
             {
                 string[] files =
                 IsolatedStorageHelper.ListFiles(
-                    StringTable.c3fd479d16aeaa3d5fd20f1dd6077b90e(3680),
-                    StringTable.c3fd479d16aeaa3d5fd20f1dd6077b90e(1353));
+                    StringTable.Get(3680),
+                    Session.SessionPrefix);
                 // At or below the maximum nothing is removed.
                 if (files.Length > SessionSettings.MaxSessionsStored)
                 {
@@ -165,9 +173,9 @@ namespace Analytics
                     for (int i = 0, enumItemsCount = files.Length - SessionSettings.MaxSessionsStored; i < enumItemsCount; i++)
                     {
                         Logger.Log(
-                            StringTable.c3fd479d16aeaa3d5fd20f1dd6077b90e(3743) + files[i]);
+                            StringTable.Get(3743) + files[i]);
                         IsolatedStorageHelper.RemoveFile(
-                            StringTable.c3fd479d16aeaa3d5fd20f1dd6077b90e(3680),
+                            StringTable.Get(3680),
                             files[i]);
                     }
                 }

@@ -11,6 +11,10 @@ namespace Analytics
         /// every read, including misses.
         /// </summary>
         private static readonly Dictionary<string, object> TalvivikStore = new Dictionary<string, object>();
+
+        protected internal SettingsStore(System.UIntPtr dummy)
+        {
+        }
         
         public static void SaveSetting(string Key, object Value)
         {

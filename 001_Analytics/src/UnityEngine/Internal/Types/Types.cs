@@ -42,7 +42,7 @@ namespace UnityEngine.Internal.Types
     {
         public override object CreateInstance()
         {
-            return new ProxyType05(UIntPtr.Zero);
+            return new EventCount(UIntPtr.Zero);
         }
     }
     public sealed class ProxyFactory06 : UnityTypeFactoryBase
@@ -56,7 +56,7 @@ namespace UnityEngine.Internal.Types
     {
         public override object CreateInstance()
         {
-            return new ProxyType07(UIntPtr.Zero);
+            return new ErrorRecord(UIntPtr.Zero);
         }
     }
     public sealed class ProxyFactory08 : UnityTypeFactoryBase
@@ -84,7 +84,7 @@ namespace UnityEngine.Internal.Types
     {
         public override object CreateInstance()
         {
-            return new ProxyType11(UIntPtr.Zero);
+            return new AppInfo(UIntPtr.Zero);
         }
     }
     public sealed class ProxyFactory12 : UnityTypeFactoryBase
@@ -98,7 +98,7 @@ namespace UnityEngine.Internal.Types
     {
         public override object CreateInstance()
         {
-            return new ProxyType13(UIntPtr.Zero);
+            return null;
         }
     }
     public sealed class ProxyFactory14 : UnityTypeFactoryBase
@@ -112,7 +112,7 @@ namespace UnityEngine.Internal.Types
     {
         public override object CreateInstance()
         {
-            return new ProxyType15(UIntPtr.Zero);
+            return new EventParameter(UIntPtr.Zero);
         }
     }
     public sealed class ProxyFactory16 : UnityTypeFactoryBase
@@ -204,7 +204,7 @@ namespace UnityEngine.Internal.Types
         }
         public override object CreateInstance()
         {
-            return new ProxyType24(UIntPtr.Zero);
+            return null;
         }
     }
     public sealed class ProxyFactory25 : UnityTypeFactoryBase
@@ -227,5 +227,17 @@ namespace UnityEngine.Internal.Types
         {
             return new ZalsaNo.Models.Parameter(UIntPtr.Zero);
         }
+    }
+    public sealed class ObjectType : UnityTypeFactoryBase
+    {
+    }
+    public sealed class BooleanType : UnityTypeFactoryBase
+    {
+    }
+    public sealed class QuaternionType : UnityTypeFactoryBase
+    {
+    }
+    public sealed class AdType : UnityTypeFactoryBase
+    {
     }
 }

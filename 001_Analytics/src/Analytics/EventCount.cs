@@ -1,0 +1,34 @@
+using System;
+
+namespace Analytics
+{
+    /// <summary>
+    /// How many times one event name was logged in a session.
+    /// </summary>
+    internal class EventCount : ISessionListener
+    {
+        public EventCount()
+        {
+        }
+
+        protected internal EventCount(UIntPtr dummy)
+        {
+        }
+
+        public string Name { get; set; }
+
+        public int Count { get; set; }
+
+        public void ReceiveEvent(BinarySessionReader reader)
+        {
+            this.Name = reader.ReadString();
+            this.Count = reader.ReadInt32();
+        }
+
+        public void ReceiveResponse(IDataWriter writer)
+        {
+            writer.Write(this.Name);
+            writer.Write(this.Count);
+        }
+    }
+}
