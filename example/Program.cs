@@ -14,6 +14,7 @@ namespace Example
         {
             { "001", Analytics },
             { "003", WinPhoneEssentials },
+            { "004", WinPhoneSocialNetworking },
             { "006", SystemCollections },
         };
 
@@ -24,6 +25,8 @@ namespace Example
                 PhoneHost.Start();
                 PushService.Register(internet);
                 CollectorService.Register(internet);
+                TwitterService.Register(internet);
+                FacebookService.Register(internet);
                 foreach (string name in args.Length > 0 ? args : new List<string>(parts.Keys).ToArray())
                 {
                     Action part;

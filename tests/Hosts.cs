@@ -19,6 +19,8 @@ namespace Tests
             PhoneHost.Start();
             PushService.Register(Internet);
             CollectorService.Register(Internet);
+            TwitterService.Register(Internet);
+            FacebookService.Register(Internet);
         }
 
         public void Dispose()

@@ -1,4 +1,5 @@
 using JalteVia.WinPhoneSocialNetworking;
+using FB = Facebook;
 using System;
 using System.Threading.Tasks;
 using System.Windows;

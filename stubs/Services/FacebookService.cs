@@ -1,0 +1,151 @@
+// Stand-in for Facebook on the loopback internet. www/m.facebook.com: the login dialog redirects to
+// its redirect_uri with an access token (or a code, or an error, or shows its page and waits, as
+// the host sets), and the other dialogs redirect with their result; payments answer unpaid.
+// graph.facebook.com: code -> token, "me", objects for GET/POST/DELETE, and {app}/activities,
+// which it records. A Graph call with an unknown token gets Graph's OAuth error.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Text.Json;
+using Stubs.Internet;
+
+namespace Stubs.Services
+{
+    public static class FacebookService
+    {
+        public enum LoginAnswer
+        {
+            Token,
+            Code,
+            Deny,
+            Wait
+        }
+
+        public const string UserId = "1001";
+        public const string UserName = "Stand-in Player";
+
+        private static readonly HashSet<string> tokens = new HashSet<string>();
+        private static readonly HashSet<string> codes = new HashSet<string>();
+        private static readonly List<Dictionary<string, string>> activities = new List<Dictionary<string, string>>();
+        private static int nextId = 5000;
+
+        public static LoginAnswer Login = LoginAnswer.Token;
+
+        /// <summary>When set, the user cancels every dialog other than login.</summary>
+        public static bool CancelDialogs;
+
+        /// <summary>The app events and activities posted to {app}/activities, oldest first.</summary>
+        public static List<Dictionary<string, string>> Activities
+        {
+            get { lock (tokens) { return new List<Dictionary<string, string>>(activities); } }
+        }
+
+        public static void Register(LoopbackInternet internet)
+        {
+            internet.Register("www.facebook.com", Dialog);
+            internet.Register("m.facebook.com", Dialog);
+            internet.Register("graph.facebook.com", Graph);
+        }
+
+        private static LoopbackResponse Dialog(LoopbackRequest request)
+        {
+            Dictionary<string, string> query = request.Query;
+            string redirect;
+            if (!request.Path.StartsWith("/dialog/") || !query.TryGetValue("redirect_uri", out redirect))
+            {
+                return LoopbackResponse.Text("<html><body>Success</body></html>", "text/html");
+            }
+            string dialog = request.Path.Substring("/dialog/".Length);
+            lock (tokens)
+            {
+                if (dialog == "oauth")
+                {
+                    switch (Login)
+                    {
+                        case LoginAnswer.Wait:
+                            return LoopbackResponse.Text("<html><body><form>Log in to continue</form></body></html>", "text/html");
+                        case LoginAnswer.Deny:
+                            return LoopbackResponse.Redirect(redirect + "?error=access_denied&error_code=200&error_description=Permissions+error&error_reason=user_denied");
+                        case LoginAnswer.Code:
+                            string code = "code" + Guid.NewGuid().ToString("N");
+                            codes.Add(code);
+                            return LoopbackResponse.Redirect(redirect + "?code=" + code);
+                        default:
+                            return LoopbackResponse.Redirect(redirect + "#access_token=" + NewToken() + "&expires_in=5183999");
+                    }
+                }
+                if (CancelDialogs)
+                {
+                    return LoopbackResponse.Redirect(redirect + "?error_code=4201&error_message=User+canceled+the+Dialog+flow");
+                }
+                switch (dialog)
+                {
+                    case "apprequests":
+                        string to = query.ContainsKey("to") ? query["to"] : UserId;
+                        return LoopbackResponse.Redirect(redirect + "?request=" + nextId++ + "&" + string.Join("&", to.Split(',').Select((id, i) => "to%5B" + i + "%5D=" + id)));
+                    case "feed":
+                        return LoopbackResponse.Redirect(redirect + "?post_id=" + UserId + "_" + nextId++);
+                    case "pay":
+                        return LoopbackResponse.Redirect(redirect + "?error_code=1383001&error_message=" + WebUtility.UrlEncode("Payment not completed: no payment method on file"));
+                    default:
+                        return LoopbackResponse.Redirect(redirect + "?error_code=100&error_message=" + WebUtility.UrlEncode("Unknown dialog " + dialog));
+                }
+            }
+        }
+
+        private static LoopbackResponse Graph(LoopbackRequest request)
+        {
+            Dictionary<string, string> values = request.Method == "POST" ? request.Form : request.Query;
+            string path = request.Path.Trim('/');
+            lock (tokens)
+            {
+                if (path == "oauth/access_token")
+                {
+                    string code = values.GetValueOrDefault("code");
+                    if (code == null || !codes.Remove(code) || string.IsNullOrEmpty(values.GetValueOrDefault("client_secret")))
+                    {
+                        return GraphError("Invalid verification code format.", 100);
+                    }
+                    return LoopbackResponse.Text("access_token=" + NewToken() + "&expires=5183999");
+                }
+                if (path.EndsWith("/activities") && request.Method == "POST")
+                {
+                    values["app"] = path.Substring(0, path.Length - "/activities".Length);
+                    activities.Add(values);
+                    return LoopbackResponse.Json("{\"success\":true}");
+                }
+                if (!tokens.Contains(values.GetValueOrDefault("access_token") ?? ""))
+                {
+                    return GraphError("Invalid OAuth access token.", 190);
+                }
+                if (request.Method == "DELETE")
+                {
+                    return LoopbackResponse.Json("{\"success\":true}");
+                }
+                if (request.Method == "POST")
+                {
+                    return LoopbackResponse.Json(JsonSerializer.Serialize(new Dictionary<string, string> { { "id", UserId + "_" + nextId++ } }));
+                }
+                var answer = new Dictionary<string, object> { { "id", path == "me" ? UserId : path } };
+                if (path == "me" || path == UserId)
+                {
+                    answer["name"] = UserName;
+                }
+                return LoopbackResponse.Json(JsonSerializer.Serialize(answer));
+            }
+        }
+
+        private static string NewToken()
+        {
+            string token = "EAAB" + Guid.NewGuid().ToString("N");
+            tokens.Add(token);
+            return token;
+        }
+
+        private static LoopbackResponse GraphError(string message, int code)
+        {
+            return LoopbackResponse.Json("{\"error\":{\"message\":\"" + message + "\",\"type\":\"OAuthException\",\"code\":" + code + "}}", 400);
+        }
+    }
+}
