@@ -1,8 +1,8 @@
 // Stand-in for Facebook on the loopback internet. www/m.facebook.com: the login dialog redirects to
 // its redirect_uri with an access token (or a code, or an error, or shows its page and waits, as
 // the host sets), and the other dialogs redirect with their result; payments answer unpaid.
-// graph.facebook.com: code -> token, "me", objects for GET/POST/DELETE, and {app}/activities,
-// which it records. A Graph call with an unknown token gets Graph's OAuth error.
+// graph.facebook.com: code -> token, "me", "debug_token", objects for GET/POST/DELETE, and
+// {app}/activities, which it records. A Graph call with an unknown token gets Graph's OAuth error.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -24,8 +24,9 @@ namespace Stubs.Services
 
         public const string UserId = "1001";
         public const string UserName = "Stand-in Player";
+        public const int TokenLifetimeSeconds = 5183999;
 
-        private static readonly HashSet<string> tokens = new HashSet<string>();
+        private static readonly Dictionary<string, DateTimeOffset> tokens = new Dictionary<string, DateTimeOffset>();
         private static readonly HashSet<string> codes = new HashSet<string>();
         private static readonly List<Dictionary<string, string>> activities = new List<Dictionary<string, string>>();
         private static int nextId = 5000;
@@ -72,7 +73,7 @@ namespace Stubs.Services
                             codes.Add(code);
                             return LoopbackResponse.Redirect(redirect + "?code=" + code);
                         default:
-                            return LoopbackResponse.Redirect(redirect + "#access_token=" + NewToken() + "&expires_in=5183999");
+                            return LoopbackResponse.Redirect(redirect + "#access_token=" + NewToken() + "&expires_in=" + TokenLifetimeSeconds);
                     }
                 }
                 if (CancelDialogs)
@@ -107,7 +108,7 @@ namespace Stubs.Services
                     {
                         return GraphError("Invalid verification code format.", 100);
                     }
-                    return LoopbackResponse.Text("access_token=" + NewToken() + "&expires=5183999");
+                    return LoopbackResponse.Text("access_token=" + NewToken() + "&expires=" + TokenLifetimeSeconds);
                 }
                 if (path.EndsWith("/activities") && request.Method == "POST")
                 {
@@ -115,9 +116,15 @@ namespace Stubs.Services
                     activities.Add(values);
                     return LoopbackResponse.Json("{\"success\":true}");
                 }
-                if (!tokens.Contains(values.GetValueOrDefault("access_token") ?? ""))
+                if (!tokens.ContainsKey(values.GetValueOrDefault("access_token") ?? ""))
                 {
                     return GraphError("Invalid OAuth access token.", 190);
+                }
+                if (path == "debug_token")
+                {
+                    DateTimeOffset expires;
+                    bool valid = tokens.TryGetValue(values.GetValueOrDefault("input_token") ?? "", out expires);
+                    return LoopbackResponse.Json("{\"data\":{\"is_valid\":" + (valid ? "true" : "false") + ",\"user_id\":\"" + UserId + "\",\"expires_at\":" + (valid ? expires.ToUnixTimeSeconds() : 0) + "}}");
                 }
                 if (request.Method == "DELETE")
                 {
@@ -139,7 +146,7 @@ namespace Stubs.Services
         private static string NewToken()
         {
             string token = "EAAB" + Guid.NewGuid().ToString("N");
-            tokens.Add(token);
+            tokens.Add(token, DateTimeOffset.UtcNow.AddSeconds(TokenLifetimeSeconds));
             return token;
         }
 
