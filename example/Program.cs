@@ -16,6 +16,7 @@ namespace Example
             { "002", Facebook },
             { "003", WinPhoneEssentials },
             { "004", WinPhoneSocialNetworking },
+            { "005", Soma },
             { "006", SystemCollections },
         };
 
@@ -28,6 +29,7 @@ namespace Example
                 CollectorService.Register(internet);
                 TwitterService.Register(internet);
                 FacebookService.Register(internet);
+                AdServer.Register(internet);
                 foreach (string name in args.Length > 0 ? args : new List<string>(parts.Keys).ToArray())
                 {
                     Action part;

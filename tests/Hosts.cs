@@ -21,6 +21,7 @@ namespace Tests
             CollectorService.Register(Internet);
             TwitterService.Register(Internet);
             FacebookService.Register(Internet);
+            AdServer.Register(Internet);
         }
 
         public void Dispose()

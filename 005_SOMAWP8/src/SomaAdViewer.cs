@@ -936,6 +936,7 @@ namespace SOMAWP8
             somaAd.LocationUseOK = _locationUseOK;
             somaAd.Format = _format;
             somaAd.ModifyRM = _modifyRM;
+            somaAd.Coppa = _coppa;
             // Optional targeting is only copied when set, so unset values leave SomaAd's own
             // values in place.
             if (_age != 0)

@@ -201,6 +201,7 @@ namespace SOMAWP8
             somaAd.LocationUseOK = _locationUseOK;
             somaAd.Format = _format;
             somaAd.ModifyRM = _modifyRM;
+            somaAd.Coppa = _coppa;
             // Age 0 and null strings are skipped, not sent. On a reused somaAd, values from an
             // earlier load are therefore still in place.
             if (_age != 0) somaAd.Age = _age;
@@ -249,6 +250,26 @@ namespace SOMAWP8
         /// <summary>
         /// Closing here does not raise any event.
         /// </summary>
+        /// <summary>
+        /// Opens the popup with the loaded ad's image; a tap on the image follows the ad, and the
+        /// close button or the game page's back key closes it again.
+        /// </summary>
+        public void ShowInterstitial()
+        {
+            adViewer = new AdViewer();
+            adViewer.imageInterstitialAdIMage.Source = somaAd.AdImage;
+            adViewer.imageInterstitialAdIMage.Tap += imageInterstitialAdIMage_Tap;
+            adViewer.buttonCloseAd.Tap += buttonCloseAd_Tap;
+            var frame = Application.Current.RootVisual as Microsoft.Phone.Controls.PhoneApplicationFrame;
+            var page = frame == null ? null : frame.Content as Microsoft.Phone.Controls.PhoneApplicationPage;
+            if (page != null)
+            {
+                page.BackKeyPress -= page_BackKeyPress;
+                page.BackKeyPress += page_BackKeyPress;
+            }
+            this.popup.Child = adViewer;
+            this.popup.IsOpen = true;
+        }
         public void CloseInterstitial()
         {
             this.popup.IsOpen = false;

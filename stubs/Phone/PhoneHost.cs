@@ -1,10 +1,11 @@
 // The host's side of the phone stand-in: sets the app up as the game's page holding the Grid in
-// which Unity draws, presses the back key, and keeps what the phone shows the user (launched
-// tasks) and what the user supplies (a chosen photo).
+// which Unity draws, presses the back key and taps elements, and keeps what the phone shows the
+// user (launched tasks, open popups) and what the user supplies (a chosen photo, a position).
 using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using Microsoft.Phone.Controls;
 
 namespace Stubs.Phone
@@ -12,6 +13,7 @@ namespace Stubs.Phone
     public static class PhoneHost
     {
         private static readonly List<object> shownTasks = new List<object>();
+        private static readonly List<Popup> openPopups = new List<Popup>();
 
         public static PhoneApplicationPage Page { get; private set; }
         public static Grid UnityGrid { get; private set; }
@@ -42,6 +44,15 @@ namespace Stubs.Phone
             return cancelled;
         }
 
+        /// <summary>The position the phone's location service reports; null means it has no data.</summary>
+        public static System.Device.Location.GeoCoordinate Position { get; set; }
+
+        /// <summary>Taps an element on the UI thread, as a finger does.</summary>
+        public static void Tap(UIElement element)
+        {
+            System.Windows.Threading.Dispatcher.UiThread.Send(_ => element.RaiseTap(), null);
+        }
+
         /// <summary>Waits until the UI thread and the engine's thread have run what was posted.</summary>
         public static void Flush()
         {
@@ -53,6 +64,24 @@ namespace Stubs.Phone
         public static List<object> ShownTasks
         {
             get { lock (shownTasks) { return new List<object>(shownTasks); } }
+        }
+
+        /// <summary>The popups open over the page, oldest first.</summary>
+        public static List<Popup> OpenPopups
+        {
+            get { lock (openPopups) { return new List<Popup>(openPopups); } }
+        }
+
+        internal static void SetPopupOpen(Popup popup, bool open)
+        {
+            lock (openPopups)
+            {
+                openPopups.Remove(popup);
+                if (open)
+                {
+                    openPopups.Add(popup);
+                }
+            }
         }
 
         internal static void Show(object task)
