@@ -104,7 +104,7 @@ namespace Tests
 
             Call(Hashtable.bgv, table, H("one"));
             Assert.False(table.ContainsKey("one"));
-            Assert.Equal(1, table.Count);
+            Assert.Single(table);
             Assert.Throws<ArgumentException>(() => table.Add("two", 3));
         }
 

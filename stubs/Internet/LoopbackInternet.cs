@@ -78,8 +78,6 @@ namespace Stubs.Internet
 
     public sealed class LoopbackInternet : IDisposable
     {
-        public static LoopbackInternet Current { get; private set; }
-
         private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
         private readonly Dictionary<string, Func<LoopbackRequest, LoopbackResponse>> handlers =
             new Dictionary<string, Func<LoopbackRequest, LoopbackResponse>>(StringComparer.OrdinalIgnoreCase);
@@ -88,8 +86,6 @@ namespace Stubs.Internet
         private readonly RSA key = RSA.Create(2048);
         private readonly X509Certificate2 authority;
         private readonly IWebProxy previousProxy;
-
-        public Uri ProxyUri { get; private set; }
 
         public LoopbackInternet()
         {
@@ -104,12 +100,10 @@ namespace Stubs.Internet
             }
 
             listener.Start();
-            ProxyUri = new Uri("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/");
-            var proxy = new WebProxy(ProxyUri);
+            var proxy = new WebProxy(new Uri("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/"));
             previousProxy = HttpClient.DefaultProxy;
             HttpClient.DefaultProxy = proxy;
             WebRequest.DefaultWebProxy = proxy;
-            Current = this;
             Task.Run(AcceptLoop);
         }
 
@@ -141,10 +135,6 @@ namespace Stubs.Internet
             {
                 store.Open(OpenFlags.ReadWrite);
                 store.Remove(X509CertificateLoader.LoadCertificate(authority.RawData));
-            }
-            if (Current == this)
-            {
-                Current = null;
             }
         }
 

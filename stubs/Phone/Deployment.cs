@@ -27,10 +27,5 @@ namespace System.Windows.Threading
         {
             UiThread.Post(action);
         }
-
-        public bool CheckAccess()
-        {
-            return UiThread.IsCurrent;
-        }
     }
 }

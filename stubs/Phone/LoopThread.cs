@@ -18,7 +18,7 @@ namespace Stubs.Phone
             thread.Start();
         }
 
-        public bool IsCurrent
+        private bool IsCurrent
         {
             get { return Thread.CurrentThread == thread; }
         }

@@ -28,7 +28,6 @@ namespace Microsoft.Phone.Tasks
     public class PhotoResult : TaskEventArgs
     {
         public Stream ChosenPhoto { get; set; }
-        public string OriginalFileName { get; set; }
     }
 
     public sealed class ShareMediaTask
@@ -97,7 +96,7 @@ namespace Microsoft.Phone.Tasks
             byte[] photo = PhoneHost.SuppliedPhoto;
             var result = photo == null
                 ? new PhotoResult { TaskResult = TaskResult.Cancel }
-                : new PhotoResult { TaskResult = TaskResult.OK, ChosenPhoto = new MemoryStream(photo, false), OriginalFileName = "photo.jpg" };
+                : new PhotoResult { TaskResult = TaskResult.OK, ChosenPhoto = new MemoryStream(photo, false) };
             System.Windows.Deployment.Current.Dispatcher.BeginInvoke(() =>
             {
                 EventHandler<PhotoResult> handler = Completed;

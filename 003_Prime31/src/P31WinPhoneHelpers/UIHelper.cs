@@ -15,7 +15,13 @@ namespace P31WinPhoneHelpers
 	{
 		// Raised when the back key is pressed on the game's page. While anything listens, the
 		// back navigation is cancelled so the listener can dismiss its own view instead.
-		public static event Action onBackButtonPressedEvent;
+		public static event Action onBackButtonPressedEvent
+		{
+			add { getGamePage(); _onBackButtonPressed += value; }
+			remove { _onBackButtonPressed -= value; }
+		}
+
+		static Action _onBackButtonPressed;
 
 		static PhoneApplicationPage _hookedPage;
 
@@ -41,7 +47,7 @@ namespace P31WinPhoneHelpers
 
 		static PhoneApplicationPage getGamePage()
 		{
-			var frame = Application.Current.RootVisual as PhoneApplicationFrame;
+			var frame = Application.Current == null ? null : Application.Current.RootVisual as PhoneApplicationFrame;
 			var page = frame == null ? null : frame.Content as PhoneApplicationPage;
 
 			if( page != null && page != _hookedPage )
@@ -56,7 +62,7 @@ namespace P31WinPhoneHelpers
 
 		static void onBackKeyPress( object sender, System.ComponentModel.CancelEventArgs e )
 		{
-			var handler = onBackButtonPressedEvent;
+			var handler = _onBackButtonPressed;
 			if( handler != null )
 			{
 				e.Cancel = true;
