@@ -85,12 +85,13 @@ namespace Tests
         public void StartingASessionResumesTheLastOneOnlyWithinTheWindow()
         {
             SessionSettings.InitialTimeStamp = DateTime.MinValue;
+            int reports = CollectorService.Reports.Count;
             Api.StartSession("key-1");
             Session first = SessionManager.Instance.CurrentSession;
             Assert.Equal(first.SessionId, SessionSettings.CurrentSessionStoreName);
             Assert.Equal(first.StartTime, SessionSettings.InitialTimeStamp);
             Assert.Equal("key-1", SessionSettings.ApiKey);
-            WaitUntil(() => CollectorService.Reports.Count > 0 && LastPostTime() == DateTime.MinValue);
+            WaitUntil(() => CollectorService.Reports.Count > reports && LastPostTime() == DateTime.MinValue);
 
             SessionManager.Instance.EndSession();
             Thread.Sleep(50);
@@ -108,6 +109,12 @@ namespace Tests
             Session second = EndAndStartAnother();
             Assert.NotEqual(second.SessionId, SessionManager.Instance.CurrentSession.SessionId);
             Assert.Equal(first.StartTime, SessionSettings.InitialTimeStamp);
+
+            string last = SessionManager.Instance.CurrentSession.SessionId;
+            reports = CollectorService.Reports.Count;
+            Api.EndSession();
+            Assert.Equal(last, StoredFiles().Last());
+            WaitUntil(() => CollectorService.Reports.Count > reports && LastPostTime() == DateTime.MinValue);
         }
 
         [Fact]
