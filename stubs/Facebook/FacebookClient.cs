@@ -17,14 +17,12 @@ namespace Facebook
 {
     public class FacebookApiEventArgs : EventArgs
     {
-        public FacebookApiEventArgs(Exception error, object result)
+        public FacebookApiEventArgs(Exception error)
         {
             Error = error;
-            Result = result;
         }
 
         public Exception Error { get; private set; }
-        public object Result { get; private set; }
     }
 
     public class FacebookOAuthResult
@@ -79,10 +77,9 @@ namespace Facebook
             var values = new Dictionary<string, string>();
             foreach (string part in new[] { url.Query, url.Fragment })
             {
-                foreach (string pair in part.TrimStart('?', '#').Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
+                foreach (KeyValuePair<string, string> pair in Stubs.Internet.LoopbackRequest.ParsePairs(part.TrimStart('?', '#')))
                 {
-                    int eq = pair.IndexOf('=');
-                    values[WebUtility.UrlDecode(eq < 0 ? pair : pair.Substring(0, eq))] = eq < 0 ? "" : WebUtility.UrlDecode(pair.Substring(eq + 1));
+                    values[pair.Key] = pair.Value;
                 }
             }
             string token, code, error, expires, description;
@@ -160,7 +157,7 @@ namespace Facebook
             }
             if (completed != null)
             {
-                completed(this, new FacebookApiEventArgs(error, result));
+                completed(this, new FacebookApiEventArgs(error));
             }
             if (error != null)
             {

@@ -97,7 +97,6 @@ namespace System.Windows
         private static readonly ResourceDictionary theme = new ResourceDictionary
         {
             { "PhoneBackgroundColor", System.Windows.Media.Color.FromArgb(255, 0, 0, 0) },
-            { "PhoneForegroundColor", System.Windows.Media.Color.FromArgb(255, 255, 255, 255) },
         };
 
         public new object this[object key]
@@ -250,7 +249,6 @@ namespace System.Windows.Input
 
     public class GestureEventArgs : RoutedEventArgs
     {
-        public bool Handled { get; set; }
     }
 }
 

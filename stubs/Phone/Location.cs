@@ -54,7 +54,7 @@ namespace System.Device.Location
         public GeoPositionStatus Status { get; private set; }
     }
 
-    public class GeoCoordinateWatcher : IDisposable
+    public class GeoCoordinateWatcher
     {
         private bool started;
 
@@ -86,11 +86,6 @@ namespace System.Device.Location
         public void Stop()
         {
             started = false;
-        }
-
-        public void Dispose()
-        {
-            Stop();
         }
     }
 }

@@ -60,7 +60,7 @@ namespace Microsoft.Phone.Notification
         public HttpNotification Notification { get; internal set; }
     }
 
-    public class HttpNotificationChannel : IDisposable
+    public class HttpNotificationChannel
     {
         private static readonly List<HttpNotificationChannel> channels = new List<HttpNotificationChannel>();
 
@@ -136,10 +136,6 @@ namespace Microsoft.Phone.Notification
             }
             PushService.Detach(this);
             ChannelUri = null;
-        }
-
-        public void Dispose()
-        {
         }
 
         /// <summary>A notification the push service delivers to this channel.</summary>

@@ -33,7 +33,6 @@ namespace System.Windows.Navigation
 
         public Uri Uri { get; private set; }
         public Exception Exception { get; private set; }
-        public bool Handled { get; set; }
     }
 
     public delegate void LoadCompletedEventHandler(object sender, NavigationEventArgs e);
