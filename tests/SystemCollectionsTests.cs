@@ -36,6 +36,12 @@ namespace Tests
             list.RemoveAt(0);
             list.RemoveRange(0, 2);
             Assert.Equal(new object[] { "e", "f" }, list.ToArray());
+
+            Call(ArrayList.bey, list, H(list));
+            Assert.Equal(new object[] { "e", "f", "e", "f" }, list.ToArray());
+            var pair = new ArrayList(new[] { "a", "b" });
+            Call(ArrayList.bft, pair, 1, H(pair));
+            Assert.Equal(new object[] { "a", "a", "b", "b" }, pair.ToArray());
         }
 
         [Fact]
@@ -137,6 +143,8 @@ namespace Tests
 
             Assert.True(clone.ContainsKey("KEY"));
             Assert.Equal(StringComparer.OrdinalIgnoreCase.GetHashCode("key"), clone.GetHash("KEY"));
+            var copy = new Hashtable(Hashtable.Synchronized(table));
+            Assert.Equal(1, copy["KEY"]);
             Assert.Throws<ArgumentException>(() => new Hashtable(table, CaseInsensitiveHashCodeProvider.DefaultInvariant, CaseInsensitiveComparer.DefaultInvariant).Add("kEY", 2));
         }
 

@@ -265,7 +265,7 @@ namespace System.Collections
 
         public void InsertRange(int index, ICollection c)
         {
-            m_list.InsertRange(index, new IEnumerableWrapper(c));
+            m_list.InsertRange(index, new List<object>(new IEnumerableWrapper(c)));
         }
 
         public void AddRange(ICollection c)

@@ -82,6 +82,10 @@ namespace System.Collections
 
         public Hashtable(Hashtable other)
         {
+            while (other is SynchronizedHashtable)
+            {
+                other = ((SynchronizedHashtable)other).m_table;
+            }
             m_dict = new Dictionary<object, object>(other.m_dict, other.m_dict.Comparer);
         }
 
@@ -345,12 +349,13 @@ namespace System.Collections
 
 
     /// <summary>
-    /// Forwards each member to m_table under lock(this). The base m_dict stays unset, so every
-    /// member used through this type must be overridden here.
+    /// Forwards each member to m_table under lock(this). The base m_dict is the empty dictionary
+    /// that the implicit base() makes and is never used, so every member used through this type
+    /// must be overridden here, and the copy constructor reads m_table.
     /// </summary>
     internal class SynchronizedHashtable : Hashtable
     {
-        private Hashtable m_table;
+        internal Hashtable m_table;
 
         public SynchronizedHashtable(Hashtable table)
         {
