@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Device.Location;
+using System.IO;
+using System.IO.IsolatedStorage;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
@@ -115,15 +118,17 @@ namespace Tests
         [Fact]
         public void ImageContentTypesGiveTheFileSuffix()
         {
+            SomaAd ad = null;
             foreach (string[] rule in new[] { new[] { "image/jpeg", "jpg" }, new[] { "image/gif", "gif" }, new[] { "application/x-unknown", "png" } })
             {
                 AdServer.ImageContentType = rule[0];
-                var ad = new SomaAd { Pub = 11 };
+                ad = new SomaAd { Pub = 11 };
                 Assert.Null(FetchOnce(ad));
                 Assert.Equal(rule[1], ad.ContentType);
                 Assert.EndsWith("." + rule[1], ad.AdImageFileName);
                 Assert.Equal(rule[1] == "gif" ? 1 : 0, ad.gifImageCount);
             }
+            Assert.Equal(new[] { Path.GetFileName(ad.AdImageFileName) }, IsolatedStorageFile.GetUserStoreForApplication().GetFileNames(Globals.appPath + "/adImage*"));
         }
 
         [Fact]
@@ -193,17 +198,21 @@ namespace Tests
             Assert.Equal("browser", gif.displayControl);
             Assert.Contains("<img src=\"adImage", gif.webBrowserAdImage.PageText);
             Assert.Contains("BGCOLOR=#00000000", gif.webBrowserAdImage.PageText);
-            gif.Dispose();
 
             AdServer.Reply = AdServer.AdReply.Text;
-            shown = new TaskCompletionSource<string>();
-            SomaAdViewer text = PutViewerInPage(v => { v.Pub = 11; v.Kws = "tea"; }, shown);
-            text.StartAds();
-            Await(shown.Task);
-            Assert.True(SpinWait.SpinUntil(() => text.webBrowserAdImage.PageText.Contains("about tea"), 5000));
-            Assert.Contains("&lt;new&gt;", text.webBrowserAdImage.PageText);
-            Assert.Equal("browser-text", text.displayControl);
-            text.Dispose();
+            var text = new TaskCompletionSource<string>();
+            gif.NewAdAvailable += (sender, e) => text.TrySetResult("ad");
+            gif.StopAds();
+            gif.Kws = "tea";
+            gif.StartAds();
+            Await(text.Task);
+            Assert.True(SpinWait.SpinUntil(() => gif.webBrowserAdImage.PageText.Contains("about tea"), 5000));
+            Assert.Contains("&lt;new&gt;", gif.webBrowserAdImage.PageText);
+            Assert.Equal("browser-text", gif.displayControl);
+            PhoneHost.Tap(gif.rectangleForGestures);
+            string textAd = Regex.Match(gif.webBrowserAdImage.PageText, @"Ad (\d+) about").Groups[1].Value;
+            Assert.EndsWith("&ad=" + textAd, ((WebBrowserTask)PhoneHost.ShownTasks.Last()).Uri.ToString());
+            gif.Dispose();
 
             AdServer.Reply = AdServer.AdReply.Error;
             shown = new TaskCompletionSource<string>();

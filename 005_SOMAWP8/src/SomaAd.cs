@@ -412,7 +412,7 @@ namespace SOMAWP8
             iso.CreateDirectory(Globals.appPath);
             try
             {
-                string name = Globals.appPath + "\\" + adImageFileName + "*.*";
+                string name = Globals.appPath + "/" + adImageFileName + "*.*";
 
                 string[] files;
                 files = iso.GetFileNames(name);
@@ -425,7 +425,7 @@ namespace SOMAWP8
                     {
                         if (file.Substring(0, adImageFileName.Length) == adImageFileName)
                         {
-                            iso.DeleteFile(Globals.appPath + "\\" + file);
+                            iso.DeleteFile(Globals.appPath + "/" + file);
                         }
                     }
                 }
@@ -857,7 +857,7 @@ namespace SOMAWP8
                     {
                         IsolatedStorageFile iso = IsolatedStorageFile.GetUserStoreForApplication();
                         Int64 length = returnStream.Length;
-                        string name = Globals.appPath + "\\" + adImageFileName + "*.*";
+                        string name = Globals.appPath + "/" + adImageFileName + "*.*";
 
                         string[] files;
                         files = iso.GetFileNames(name);
@@ -879,7 +879,7 @@ namespace SOMAWP8
                                     int fileNameNumber = Convert.ToInt32(file.Substring(adImageFileName.Length, fileNameLength));
                                     if (fileNameNumber < deleteLessThan)
                                     {
-                                        iso.DeleteFile(Globals.appPath + "\\" + file); 
+                                        iso.DeleteFile(Globals.appPath + "/" + file); 
                                     }
                                 }
                             }
@@ -945,7 +945,7 @@ namespace SOMAWP8
                         // The name uses the counter before the increment, so every saved image
                         // gets a new number. For example, a count of 7 writes "adImage7.png" and
                         // leaves the count at 8.
-                        _adImageFileName = Globals.appPath + "\\" + adImageFileName + Globals.adImageCount.ToString() + "." + _adImageFileNameSuffix;
+                        _adImageFileName = Globals.appPath + "/" + adImageFileName + Globals.adImageCount.ToString() + "." + _adImageFileNameSuffix;
 
                         Globals.adImageCount++;
 

@@ -297,7 +297,7 @@ namespace SOMAWP8
                                     {
                                         appStorage.CreateDirectory(Globals.appPath);
                                     }
-                                    string myPath = Globals.appPath + "\\htmlFile*";
+                                    string myPath = Globals.appPath + "/htmlFile*";
                                     string[] FileNames = appStorage.GetFileNames(myPath);
 
                                     // Old generated pages are pruned so that only the ten numbered
@@ -324,7 +324,7 @@ namespace SOMAWP8
                                                 int currentFileCount = System.Convert.ToInt32(myFile.Substring(8, myFile.IndexOf(".") - 8));
                                                 if (currentFileCount < filesToKeep)
                                                 {
-                                                    appStorage.DeleteFile(Globals.appPath + "\\" + myFile);
+                                                    appStorage.DeleteFile(Globals.appPath + "/" + myFile);
                                                 }
                                             }
                                         }
@@ -334,7 +334,7 @@ namespace SOMAWP8
                                     // file written, the pruning threshold and the navigated URI
                                     // all use the same number. The counter advances even if the
                                     // write fails.
-                                    string fileName = "\\htmlFile" + Globals.htmlFileCount + ".html";
+                                    string fileName = "/htmlFile" + Globals.htmlFileCount + ".html";
                                     Globals.htmlFileCount++;
                                     IsolatedStorageFileStream isoStream = appStorage.OpenFile(Globals.appPath + fileName,
                                                                 FileMode.Create,
@@ -364,6 +364,7 @@ namespace SOMAWP8
                                 webBrowserAdImage.Visibility = Visibility.Visible;
                                 imageAdImage.Visibility = Visibility.Collapsed;
                                 displayControl = "browser-text";
+                                adClickThruUri = somaAd.Uri;
                                 webBrowserAdImage.NavigateToString(doctypeHtml1 +
                                               AdSpaceWidth.ToString() +
                                               showHtml2 +

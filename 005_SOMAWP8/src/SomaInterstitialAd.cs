@@ -248,9 +248,6 @@ namespace SOMAWP8
         }
 
         /// <summary>
-        /// Closing here does not raise any event.
-        /// </summary>
-        /// <summary>
         /// Opens the popup with the loaded ad's image; a tap on the image follows the ad, and the
         /// close button or the game page's back key closes it again.
         /// </summary>
@@ -270,6 +267,10 @@ namespace SOMAWP8
             this.popup.Child = adViewer;
             this.popup.IsOpen = true;
         }
+
+        /// <summary>
+        /// Closing here does not raise any event.
+        /// </summary>
         public void CloseInterstitial()
         {
             this.popup.IsOpen = false;

@@ -50,7 +50,7 @@ namespace Microsoft.Phone.Controls
 
         public bool IsScriptEnabled { get; set; }
 
-        /// <summary>The isolated-store folder that relative URIs are read from, joined with a backslash as on the phone.</summary>
+        /// <summary>The isolated-store folder that relative URIs are read from, joined with a slash.</summary>
         public string Base { get; set; }
 
         /// <summary>The URI of the page shown (stand-in's own, for the host).</summary>
@@ -85,7 +85,7 @@ namespace Microsoft.Phone.Controls
             if (!uri.IsAbsoluteUri)
             {
                 using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
-                using (var reader = new StreamReader(store.OpenFile((Base ?? "") + "\\" + uri.OriginalString.TrimStart('\\', '/'), FileMode.Open)))
+                using (var reader = new StreamReader(store.OpenFile((Base ?? "") + "/" + uri.OriginalString.TrimStart('\\', '/'), FileMode.Open)))
                 {
                     Show(uri, reader.ReadToEnd());
                 }
