@@ -15,20 +15,25 @@ namespace Example
         private static unsafe void Facebook()
         {
             object binding = GCHandle.FromIntPtr(FacebookTypeRegistry.GetUnityType(3002)).Target;
-            long facebook = GCHandledObjects.ObjectToGCHandle(((UnityTypeFactoryBase)binding).CreateInstance());
             Func<string, long> str = s => Marshal.StringToHGlobalUni(s).ToInt64();
             Func<object, long> handle = GCHandledObjects.ObjectToGCHandle;
-
-            var initialized = new TaskCompletionSource<bool>();
-            InitDelegate onInit = () => initialized.SetResult(true);
-            long[] init = { handle(onInit), str("example-app"), 1, 0, 1, 0, 0, 0, 1, 0 };
-            fixed (long* args = init)
+            long Start()
             {
-                FacebookCallBridge.InvokeInit(facebook, args);
+                long instance = GCHandledObjects.ObjectToGCHandle(((UnityTypeFactoryBase)binding).CreateInstance());
+                var initialized = new TaskCompletionSource<bool>();
+                InitDelegate onInit = () => initialized.SetResult(true);
+                long[] init = { handle(onInit), str("example-app"), 1, 0, 1, 0, 0, 0, 1, 0 };
+                fixed (long* args = init)
+                {
+                    FacebookCallBridge.InvokeInit(instance, args);
+                }
+                Console.WriteLine("Init callback called: " + initialized.Task.Result);
+                return instance;
             }
-            Console.WriteLine("Init callback called: " + initialized.Task.Result);
+            long facebook = Start();
 
             Print("Login", facebook, callback => new[] { str("email,user_friends"), handle(callback) }, FacebookCallBridge.InvokeLogin);
+            Print("GetAuthResponse after a restart", Start(), callback => new[] { handle(callback) }, FacebookCallBridge.InvokeGetAuthResponse);
             Print("API GET me", facebook, callback => new[] { str("me"), handle(global::Facebook.HttpMethod.GET), 0, handle(callback) }, FacebookCallBridge.InvokeApi);
             Print("AppRequest", facebook, callback => new[] { str("Come play with me!"), handle(new[] { "2002" }), 0, 0, 0, 0, str("Invite"), handle(callback) }, FacebookCallBridge.InvokeAppRequestWithRecipients);
             FacebookCallBridge.InvokeLogout(facebook, null);

@@ -26,12 +26,19 @@ namespace Tests
             this.hosts = hosts;
             FacebookService.Login = FacebookService.LoginAnswer.Token;
             FacebookService.CancelDialogs = false;
-            facebook = ((UnityTypeFactoryBase)GCHandle.FromIntPtr(FacebookTypeRegistry.GetUnityType(3002)).Target).CreateInstance();
+            facebook = Initialized();
+        }
+
+        /// <summary>A new instance from the registry, after its Init callback has run.</summary>
+        private static object Initialized()
+        {
+            object instance = ((UnityTypeFactoryBase)GCHandle.FromIntPtr(FacebookTypeRegistry.GetUnityType(3002)).Target).CreateInstance();
             var initialized = new TaskCompletionSource<bool>();
             InitDelegate onInit = () => initialized.TrySetResult(Thread.CurrentThread.Name == "Unity app thread");
             HideUnityDelegate hide = shown => { };
-            Call(FacebookCallBridge.InvokeInit, facebook, H(onInit), Str("app-42"), 1, 0, 1, 0, 0, 0, 1, H(hide));
+            Call(FacebookCallBridge.InvokeInit, instance, H(onInit), Str("app-42"), 1, 0, 1, 0, 0, 0, 1, H(hide));
             Assert.True(Await(initialized.Task));
+            return instance;
         }
 
         private static T Await<T>(Task<T> task)
@@ -77,6 +84,10 @@ namespace Tests
             Assert.InRange(expires, DateTime.UtcNow.AddDays(59), DateTime.UtcNow.AddDays(61));
             Assert.Contains("\"access_token\":\"" + Call(FacebookCallBridge.GetAccessToken, facebook) + "\"", Respond(FacebookCallBridge.InvokeGetAuthResponse).Text);
 
+            object restarted = Initialized();
+            Assert.Equal(FacebookService.UserId, Call(FacebookCallBridge.GetUserId, restarted));
+            Assert.Equal(expires, Call(FacebookCallBridge.GetAccessTokenExpiresAt, restarted));
+
             Call(FacebookCallBridge.InvokeLogout, facebook);
             Assert.Equal(false, Call(FacebookCallBridge.GetIsLoggedIn, facebook));
             Assert.Contains("\"is_logged_in\":false", Respond(FacebookCallBridge.InvokeGetAuthResponse).Text);
@@ -96,10 +107,13 @@ namespace Tests
             FBResult posted = Respond(FacebookCallBridge.InvokeApiWithForm, Str("me/feed"), H(Facebook.HttpMethod.POST), H(form));
             Assert.Equal("hello from the game", hosts.Internet.RequestsTo("graph.facebook.com").Last().Form["message"]);
             string id = (string)((Dictionary<string, object>)P31WinPhoneHelpers.SimpleJson.DeserializeObject(posted.Text))["id"];
+            FBResult read = Respond(FacebookCallBridge.InvokeApi, Str(id), H(Facebook.HttpMethod.GET), H(null));
+            Assert.Equal("hello from the game", ((Dictionary<string, object>)P31WinPhoneHelpers.SimpleJson.DeserializeObject(read.Text))["message"]);
 
             FBResult deleted = Respond(FacebookCallBridge.InvokeApi, Str(id), H(Facebook.HttpMethod.DELETE), H(null));
             Assert.Contains("success", deleted.Text);
             Assert.Equal("DELETE", hosts.Internet.RequestsTo("graph.facebook.com").Last().Method);
+            Assert.Contains("does not exist", Respond(FacebookCallBridge.InvokeApi, Str(id), H(Facebook.HttpMethod.GET), H(null)).Error);
 
             Call(FacebookCallBridge.InvokeLogout, facebook);
             FBResult refused = Respond(FacebookCallBridge.InvokeApi, Str("me"), H(Facebook.HttpMethod.GET), H(null));

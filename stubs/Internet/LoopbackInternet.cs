@@ -1,8 +1,9 @@
 // Stand-in for the internet: an in-process HTTP proxy on 127.0.0.1. While it runs it is the
 // process's default proxy, so the project's fixed https:// and http:// URLs reach it unchanged.
-// CONNECT tunnels are answered with TLS certificates issued by a CA that it creates and trusts in
-// the CurrentUser Root store (removed on Dispose). Each request goes to the handler registered for
-// its host name; an unknown host gets 404. Every request is recorded in Requests.
+// CONNECT tunnels are answered with TLS certificates from a CA, named for this instance alone,
+// that it creates and trusts in the CurrentUser Root store (removed on Dispose). Each request goes
+// to the handler registered for its host name; an unknown host gets 404. Every request is recorded
+// in Requests.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -89,7 +90,7 @@ namespace Stubs.Internet
 
         public LoopbackInternet()
         {
-            var request = new CertificateRequest("CN=Loopback Internet CA", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            var request = new CertificateRequest("CN=Loopback Internet CA " + Guid.NewGuid().ToString("N"), key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
             request.CertificateExtensions.Add(new X509BasicConstraintsExtension(true, false, 0, true));
             request.CertificateExtensions.Add(new X509KeyUsageExtension(X509KeyUsageFlags.KeyCertSign | X509KeyUsageFlags.CrlSign, true));
             authority = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(1));

@@ -1,8 +1,9 @@
 // Stand-in for Facebook on the loopback internet. www/m.facebook.com: the login dialog redirects to
 // its redirect_uri with an access token (or a code, or an error, or shows its page and waits, as
 // the host sets), and the other dialogs redirect with their result; payments answer unpaid.
-// graph.facebook.com: code -> token, "me", "debug_token", objects for GET/POST/DELETE, and
-// {app}/activities, which it records. A Graph call with an unknown token gets Graph's OAuth error.
+// graph.facebook.com: code -> token, "me", "debug_token", objects that a POST keeps, a GET reads
+// and a DELETE removes, and {app}/activities, which it records. A Graph call with an unknown token
+// gets Graph's OAuth error, one on an unknown object error 100.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -29,6 +30,7 @@ namespace Stubs.Services
         private static readonly Dictionary<string, DateTimeOffset> tokens = new Dictionary<string, DateTimeOffset>();
         private static readonly HashSet<string> codes = new HashSet<string>();
         private static readonly List<Dictionary<string, string>> activities = new List<Dictionary<string, string>>();
+        private static readonly Dictionary<string, Dictionary<string, object>> objects = new Dictionary<string, Dictionary<string, object>>();
         private static int nextId = 5000;
 
         public static LoginAnswer Login = LoginAnswer.Token;
@@ -126,20 +128,29 @@ namespace Stubs.Services
                     bool valid = tokens.TryGetValue(values.GetValueOrDefault("input_token") ?? "", out expires);
                     return LoopbackResponse.Json("{\"data\":{\"is_valid\":" + (valid ? "true" : "false") + ",\"user_id\":\"" + UserId + "\",\"expires_at\":" + (valid ? expires.ToUnixTimeSeconds() : 0) + "}}");
                 }
-                if (request.Method == "DELETE")
+                var user = new Dictionary<string, object> { { "id", UserId }, { "name", UserName } };
+                Dictionary<string, object> kept;
+                if (request.Method == "POST")
+                {
+                    kept = values.Where(pair => pair.Key != "access_token").ToDictionary(pair => pair.Key, pair => (object)pair.Value);
+                    kept["id"] = UserId + "_" + nextId++;
+                    kept["from"] = user;
+                    objects.Add((string)kept["id"], kept);
+                    return LoopbackResponse.Json(JsonSerializer.Serialize(new Dictionary<string, object> { { "id", kept["id"] } }));
+                }
+                if (request.Method == "DELETE" && objects.Remove(path))
                 {
                     return LoopbackResponse.Json("{\"success\":true}");
                 }
-                if (request.Method == "POST")
+                if (request.Method == "GET" && (path == "me" || path == UserId))
                 {
-                    return LoopbackResponse.Json(JsonSerializer.Serialize(new Dictionary<string, string> { { "id", UserId + "_" + nextId++ } }));
+                    return LoopbackResponse.Json(JsonSerializer.Serialize(user));
                 }
-                var answer = new Dictionary<string, object> { { "id", path == "me" ? UserId : path } };
-                if (path == "me" || path == UserId)
+                if (request.Method == "GET" && objects.TryGetValue(path, out kept))
                 {
-                    answer["name"] = UserName;
+                    return LoopbackResponse.Json(JsonSerializer.Serialize(kept));
                 }
-                return LoopbackResponse.Json(JsonSerializer.Serialize(answer));
+                return GraphError("Unsupported " + request.Method.ToLowerInvariant() + " request. Object with ID '" + path + "' does not exist.", 100);
             }
         }
 
@@ -152,7 +163,7 @@ namespace Stubs.Services
 
         private static LoopbackResponse GraphError(string message, int code)
         {
-            return LoopbackResponse.Json("{\"error\":{\"message\":\"" + message + "\",\"type\":\"OAuthException\",\"code\":" + code + "}}", 400);
+            return LoopbackResponse.Json("{\"error\":{\"message\":" + JsonSerializer.Serialize(message) + ",\"type\":\"OAuthException\",\"code\":" + code + "}}", 400);
         }
     }
 }

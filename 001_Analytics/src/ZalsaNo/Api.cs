@@ -29,8 +29,8 @@ namespace ZalsaNo
         }
 
         /// <summary>
-        /// Ends and stores the session; with end-of-session reporting on, it is sent on another
-        /// thread after the report delay.
+        /// Ends and stores the session; with end-of-session reporting on, the sessions stored before
+        /// it are sent on another thread after the report delay (the ended one waits for the next).
         /// </summary>
         public static void EndSession()
         {

@@ -54,13 +54,21 @@ namespace Facebook
         {
             this.appId = appId;
             FacebookAccess.applicationId = appId;
-            if (onInitComplete != null)
-                UIHelper.runOnUnityThread(() => onInitComplete());
+            Action initComplete = () =>
+            {
+                if (onInitComplete != null)
+                    UIHelper.runOnUnityThread(() => onInitComplete());
+            };
+            // a session saved by an earlier run has its user loaded before the callback
+            if (FacebookAccess.isSessionValid())
+                loadUser(FacebookAccess.accessToken, initComplete);
+            else
+                initComplete();
         }
 
         /// <summary>
-        /// After sign-in the user id comes from Graph "me" and the token's expiry from
-        /// "debug_token", before the callback gets the auth response.
+        /// After sign-in the user is loaded as loadUser says, before the callback gets the auth
+        /// response.
         /// </summary>
         public void Login(string scope, FacebookDelegate callback)
         {
@@ -72,16 +80,24 @@ namespace Facebook
                     respond(callback, new FBResult("", error == null ? "login failed" : error.Message));
                     return;
                 }
-                FacebookAccess.graphRequestGet("me", null, me =>
+                loadUser(token, () => respond(callback, new FBResult(authResponse())));
+            });
+        }
+
+        /// <summary>
+        /// The user id comes from Graph "me" and the token's expiry from "debug_token".
+        /// </summary>
+        void loadUser(string token, Action done)
+        {
+            FacebookAccess.graphRequestGet("me", null, me =>
+            {
+                userId = field(me, "id") as string;
+                FacebookAccess.graphRequestGet("debug_token", new Dictionary<string, object> { { "input_token", token } }, debug =>
                 {
-                    userId = field(me, "id") as string;
-                    FacebookAccess.graphRequestGet("debug_token", new Dictionary<string, object> { { "input_token", token } }, debug =>
-                    {
-                        var data = field(debug, "data") as Dictionary<string, object>;
-                        if (data != null && data.ContainsKey("expires_at"))
-                            accessTokenExpiresAt = DateTimeOffset.FromUnixTimeSeconds(Convert.ToInt64(data["expires_at"])).UtcDateTime;
-                        respond(callback, new FBResult(authResponse()));
-                    });
+                    var data = field(debug, "data") as Dictionary<string, object>;
+                    if (data != null && data.ContainsKey("expires_at"))
+                        accessTokenExpiresAt = DateTimeOffset.FromUnixTimeSeconds(Convert.ToInt64(data["expires_at"])).UtcDateTime;
+                    done();
                 });
             });
         }
