@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
 using Analytics;
+using Microsoft.Phone.Info;
 using Stubs.Internet;
 using Stubs.Services;
 using UnityEngine.Internal;
@@ -219,6 +220,20 @@ namespace Tests
             ReportUploader.Instance.Upload();
             WaitUntil(() => StoredFiles().Length == 0);
             Assert.Equal(before + 2, CollectorService.Reports.Count);
+
+            var properties = (Dictionary<string, object>)typeof(DeviceExtendedProperties).GetField("properties", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            properties.Remove("LocaleCountry");
+            try
+            {
+                WaitUntil(() => LastPostTime() == DateTime.MinValue);
+                ReportUploader.Instance.Upload();
+                WaitUntil(() => CollectorService.Reports.Count == before + 3);
+                Assert.Contains(Decode(CollectorService.Reports[before + 2]).Properties, p => p.Name == "locale" && p.Value == "en_");
+            }
+            finally
+            {
+                properties["LocaleCountry"] = "US";
+            }
         }
 
         [Fact]

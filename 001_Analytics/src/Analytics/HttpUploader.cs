@@ -61,6 +61,7 @@ namespace Analytics
             catch (Exception exception)
             {
                 Logger.Log(Logger.LogLevel.Error, "Exception in PostAsynchronousCallback " + exception.StackTrace);
+                Success(null);
             }
         }
 
@@ -96,7 +97,8 @@ namespace Analytics
             Logger.Log("Invoke Success");
 
             // Called on every path past EndGetResponse, including errors, with a null response
-            // when the request failed; callers must check for null.
+            // when the request failed (as it is when the body could not be sent); callers must
+            // check for null.
             Success(response);
         }
     }

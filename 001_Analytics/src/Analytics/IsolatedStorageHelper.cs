@@ -225,8 +225,10 @@ namespace Analytics
                 fileName = directory + "/" + fileName;
             }
 
-            if (instance.FileSystem.FileExists(fileName)) {
-                instance.FileSystem.DeleteFile(fileName);
+            lock (typeof(IsolatedStorageHelper)) {
+                if (instance.FileSystem.FileExists(fileName)) {
+                    instance.FileSystem.DeleteFile(fileName);
+                }
             }
         }
     }

@@ -208,8 +208,8 @@ using WinRTBridge;
             ExtendedPropertyAccess.TryGetDeviceProperty("DeviceTargetingNameValue", out var languageEntry);
             ExtendedPropertyAccess.TryGetDeviceProperty("LocaleCountry", out var countryEntry);
             // The locale is built as language and country joined by an underscore, for example
-            // "en" and "US" giving "en_US".
-            var localeEntry = ExtendedPropertyAccess.CreatePropertyEntry("locale", languageEntry.Value + "_" + countryEntry.Value);
+            // "en" and "US" giving "en_US"; a property the device lacks is left empty, as in "en_".
+            var localeEntry = ExtendedPropertyAccess.CreatePropertyEntry("locale", languageEntry?.Value + "_" + countryEntry?.Value);
             list.Add(osEntry);
             list.Add(localeEntry);
             return list;

@@ -70,7 +70,13 @@ namespace Analytics
 
             // A cached entry wins over storage, so later storage changes made outside SaveSetting
             // are not seen.
-            if (!TalvivikStore.TryGetValue(Key, out ObjectValue))
+            bool Cached;
+            lock (TalvivikStore)
+            {
+                Cached = TalvivikStore.TryGetValue(Key, out ObjectValue);
+            }
+
+            if (!Cached)
             {
                 try
                 {
@@ -106,7 +112,7 @@ namespace Analytics
 
         private static void SafeSet(string Key, object Value)
         {
-            // Only cache writes are locked; reads in GetSetting take no lock.
+            // Cache writes take the same lock as the read in GetSetting.
             lock (TalvivikStore)
             {
                 if (TalvivikStore.ContainsKey(Key))
