@@ -74,11 +74,16 @@ namespace Prime31.WinPhoneEssentials
 				}
 				else
 				{
-					// We bind to the events
+					// We bind to the events, first dropping the handlers an earlier call bound, so
+					// opening the same channel twice still makes each event fire once.
+					pushChannel.ChannelUriUpdated -= pushChannel_ChannelUriUpdated;
+					pushChannel.ConnectionStatusChanged -= pushChannel_ConnectionStatusChanged;
+					pushChannel.ErrorOccurred -= pushChannel_ErrorOccurred;
+					pushChannel.ShellToastNotificationReceived -= pushChannel_ShellToastNotificationReceived;
+					pushChannel.HttpNotificationReceived -= pushChannel_HttpNotificationReceived;
 					pushChannel.ChannelUriUpdated += pushChannel_ChannelUriUpdated;
-					// Every call subscribes again, so opening the same channel twice makes each
-					// event fire twice. channelUriUpdatedEvent is not raised for an existing
-					// channel, and its current URI only goes to debug output.
+					// channelUriUpdatedEvent is not raised for an existing channel, and its current
+					// URI only goes to debug output.
 					pushChannel.ConnectionStatusChanged += pushChannel_ConnectionStatusChanged;
 					pushChannel.ErrorOccurred += pushChannel_ErrorOccurred;
 					pushChannel.ShellToastNotificationReceived += pushChannel_ShellToastNotificationReceived;

@@ -175,26 +175,27 @@ namespace Prime31.WinPhoneEssentials
 				if( isoStore.FileExists( fileName ) )
 					isoStore.DeleteFile( fileName );
 
-				// Create the file.
-				var fileStream = isoStore.CreateFile( fileName );
-
-				Debug.WriteLine( "create bitmap" );
-
-				var bmp = new BitmapImage();
-				bmp.SetSource( chosenPhoto );
-
-				if( bmp != null )
+				// Create the file. It is closed even when decoding or saving throws.
+				using( var fileStream = isoStore.CreateFile( fileName ) )
 				{
-					Debug.WriteLine( "bitmap successfully created. saving to disk" );
+					Debug.WriteLine( "create bitmap" );
 
-					var bitmap = new WriteableBitmap( bmp );
-					bitmap.SaveJpeg( fileStream, bitmap.PixelWidth, bitmap.PixelHeight, 0, 100 );
+					var bmp = new BitmapImage();
+					bmp.SetSource( chosenPhoto );
 
-					Debug.WriteLine( "save successful" );
+					if( bmp != null )
+					{
+						Debug.WriteLine( "bitmap successfully created. saving to disk" );
+
+						var bitmap = new WriteableBitmap( bmp );
+						bitmap.SaveJpeg( fileStream, bitmap.PixelWidth, bitmap.PixelHeight, 0, 100 );
+
+						Debug.WriteLine( "save successful" );
+					}
+
+					// Close the stream when we're done
+					fileStream.Close();
 				}
-
-				// Close the stream when we're done
-				fileStream.Close();
 			}
 		}
 
