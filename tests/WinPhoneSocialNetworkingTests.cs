@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO.IsolatedStorage;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json.Nodes;
@@ -141,6 +144,16 @@ namespace Tests
             Tuple<object, string> refused = TwitterRequest("GET", "account/verify_credentials", null);
             Assert.Equal("Unknown Error", refused.Item2);
             Assert.Contains("errors", (Dictionary<string, object>)refused.Item1);
+
+            hosts.Internet.Register(TwitterService.Host, r => LoopbackResponse.Text("", "text/plain", 503));
+            try
+            {
+                Assert.Equal(Tuple.Create((object)"", "Unknown Error"), TwitterRequest("GET", "account/verify_credentials", null));
+            }
+            finally
+            {
+                TwitterService.Register(hosts.Internet);
+            }
         }
 
         [Fact]
@@ -176,6 +189,20 @@ namespace Tests
             TwitterAccess.init("", "consumer-secret", Callback);
             Assert.False(TwitterLogin());
             Assert.Equal("Step 1 failed", TwitterAccess.lastStatusMessage);
+
+            IWebProxy online = HttpClient.DefaultProxy;
+            var closed = new TcpListener(IPAddress.Loopback, 0);
+            closed.Start();
+            closed.Stop();
+            HttpClient.DefaultProxy = new WebProxy("http://localhost:" + ((IPEndPoint)closed.LocalEndpoint).Port);
+            try
+            {
+                Assert.False(TwitterLogin());
+            }
+            finally
+            {
+                HttpClient.DefaultProxy = online;
+            }
         }
 
         [Fact]
@@ -215,8 +242,9 @@ namespace Tests
             var deleted = (JsonObject)Graph(FacebookAccess.DeleteGraphRequest, (string)posted["id"], null);
             Assert.True((bool)deleted["success"]);
 
-            string request = Dialog("apprequests", new Dictionary<string, object> { { "message", "play with me" }, { "to", "2002" } });
-            Assert.Matches(@"^\?request=\d+&to%5B0%5D=2002$", request);
+            var invite = new Dictionary<string, object> { { "message", "play with me" }, { "to", "2002" } };
+            Assert.Matches(@"^\?request=\d+&to%5B0%5D=2002$", Dialog("apprequests", invite));
+            Assert.Matches(@"^\?request=\d+&to%5B0%5D=2002$", Dialog("apprequests", invite));
             Assert.Equal("play with me", hosts.Internet.RequestsTo("m.facebook.com").Last().Query["message"]);
 
             FacebookService.Login = FacebookService.LoginAnswer.Code;

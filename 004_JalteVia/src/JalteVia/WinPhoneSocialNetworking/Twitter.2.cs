@@ -232,9 +232,9 @@ namespace Prime31.WinPhoneSocialNetworking
                 // fire up the web browser which will pop us over to Twitter
                 _twitter.gainAccessToTwitter().ContinueWith( task =>
                 {
-                    // Result rethrows, wrapped in an AggregateException, if the login task
-                    // faulted, for example after a navigation failure.
-                    var didLogin = task.Result;
+                    // A login task that faulted, for example when a request could not be sent,
+                    // counts as a failed login; Result would rethrow it here.
+                    var didLogin = !task.IsFaulted && task.Result;
 					Debug.WriteLine("------------ twitter login result: {0}", didLogin);
                     if( didLogin )
                     {
@@ -293,7 +293,17 @@ namespace Prime31.WinPhoneSocialNetworking
                     
 		            var result = task.Result;
                     Log.logHigh( "+++ request raw response: {0}", result.rawResponseString );
-                    var resultObj = SimpleJson.DeserializeObject( result.rawResponseString );
+                    object resultObj;
+                    try
+                    {
+                        resultObj = SimpleJson.DeserializeObject( result.rawResponseString );
+                    }
+                    catch( Exception )
+                    {
+                        // A body that is not JSON, such as an empty or plain-text error page, is
+                        // passed on as it came.
+                        resultObj = result.rawResponseString;
+                    }
 					if( result.status == TwitterPostResults.RequestStatus.Success )
 					{
                         UIHelper.runOnUnityThread( () => completionHandler( resultObj, null ) );

@@ -174,12 +174,15 @@ namespace Prime31.WinPhoneSocialNetworking
 						}
 					}
 
-					// save and set the access token
-					FacebookAccess.accessToken = result.accessToken;
-					_facebook.AccessToken = result.accessToken;
-					// This runs after the client has the new token, so the engine-side object sees
-					// it before the completion handler runs.
-					FacebookAccess.updateFacebookInstanceAccessToken();
+					// save and set the access token; a failed or cancelled login keeps the one stored
+					if( result.error == null )
+					{
+						FacebookAccess.accessToken = result.accessToken;
+						_facebook.AccessToken = result.accessToken;
+						// This runs after the client has the new token, so the engine-side object
+						// sees it before the completion handler runs.
+						FacebookAccess.updateFacebookInstanceAccessToken();
+					}
 					if( completionHandler != null )
 						completionHandler( result.accessToken, result.error );
 				}
@@ -227,11 +230,11 @@ namespace Prime31.WinPhoneSocialNetworking
 				{
 					var redirectUrl = "https://www.facebook.com/connect/login_success.html";
 
-					// build up the parameters dictionary to pass it to the dialog
-					if( parameters == null )
-						parameters = new Dictionary<string, object>();
-					// These keys are added to the caller's own dictionary. If it already holds one
-					// of them, Add throws, and the handler receives null.
+					// build up the parameters dictionary to pass it to the dialog, as a copy, so the
+					// caller's own dictionary can be shown again
+					parameters = parameters == null ? new Dictionary<string, object>() : new Dictionary<string, object>( parameters );
+					// If the caller's dictionary already holds one of these keys, Add throws, and the
+					// handler receives null.
 					parameters.Add( "show_error", true );
 					parameters.Add( "sdk", 2 );
 					parameters.Add( "display", "popup" );
