@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Device.Location;
+using System.Globalization;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
@@ -59,8 +60,12 @@ namespace Tests
         public void SomaAdRequestsAnImageAdAndFetchesItsImageAndBeacons()
         {
             PhoneHost.Position = new GeoCoordinate(60.5, 24.25);
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("fi-FI");
             var ad = new SomaAd { Adspace = 7, Pub = 11, ModifyRM = true, Coppa = true, Age = 30, Gender = "f", Kws = "cars", City = "Oslo", Zip = "0150" };
             Assert.True(SpinWait.SpinUntil(() => ad.Gps != null, 5000));
+            CultureInfo.CurrentCulture = culture;
+            CultureInfo.DefaultThreadCurrentCulture = null;
             var available = new TaskCompletionSource<bool>();
             ad.NewAdAvailable += (sender, e) => available.TrySetResult(Thread.CurrentThread.Name == "UI thread");
 
@@ -113,6 +118,16 @@ namespace Tests
             hosts.Internet.Register("video.example", r => LoopbackResponse.Text(video, "text/xml"));
             Globals.HttpUrl = "http://video.example/reqAd.jsp";
             Assert.Equal(new[] { "108", "Unknown ad type from Ralvato:VIDEO" }, FetchOnce(new SomaAd { Pub = 11 }));
+
+            string noLink = video.Replace("type=\"VIDEO\"><link>http://x.example/v.mp4</link>", "type=\"IMG\">");
+            hosts.Internet.Register("nolink.example", r => LoopbackResponse.Text(noLink, "text/xml"));
+            Globals.HttpUrl = "http://nolink.example/reqAd.jsp";
+            Assert.Equal(new[] { "108", "No image link in the ad reply" }, FetchOnce(new SomaAd { Pub = 11 }));
+
+            string missingImage = video.Replace("VIDEO", "IMG").Replace("x.example/v.mp4", AdServer.Host + "/images/missing.png");
+            hosts.Internet.Register("missing.example", r => LoopbackResponse.Text(missingImage, "text/xml"));
+            Globals.HttpUrl = "http://missing.example/reqAd.jsp";
+            Assert.StartsWith("Communications failure retrieving the ad image: NotFound", FetchOnce(new SomaAd { Pub = 11 })[1]);
         }
 
         [Fact]
@@ -198,6 +213,11 @@ namespace Tests
             Assert.Equal("browser", gif.displayControl);
             Assert.Contains("<img src=\"adImage", gif.webBrowserAdImage.PageText);
             Assert.Contains("BGCOLOR=#00000000", gif.webBrowserAdImage.PageText);
+            PhoneHost.UnityGrid.Children.Remove(gif);
+            PhoneHost.UnityGrid.Children.Add(gif);
+            PhoneHost.Flush();
+            PhoneHost.Flush();
+            Assert.Contains("<img src=\"adImage", gif.webBrowserAdImage.PageText);
 
             AdServer.Reply = AdServer.AdReply.Text;
             var text = new TaskCompletionSource<string>();

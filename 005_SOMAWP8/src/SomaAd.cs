@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Device.Location;
 using System.Threading;
 using System.Text;
+using System.Globalization;
 using System.Security.Cryptography;
 
 namespace SOMAWP8
@@ -197,8 +198,8 @@ namespace SOMAWP8
                     // instance unless the Gps property is set.
                     GeoCoordinate c = watcher.Position.Location;
                     // "%2C" is a URL-encoded comma. For example, 47.6 and -122.3 give
-                    // "47.6%2C-122.3".
-                    _gps = ((Double)c.Latitude).ToString() + "%2C" + ((Double)c.Longitude).ToString();
+                    // "47.6%2C-122.3", with a dot whatever the phone's culture.
+                    _gps = ((Double)c.Latitude).ToString(CultureInfo.InvariantCulture) + "%2C" + ((Double)c.Longitude).ToString(CultureInfo.InvariantCulture);
                     watcher.Stop();
                     break;
             }
@@ -531,7 +532,7 @@ namespace SOMAWP8
             requestString.Append("&width=" + _adSpaceWidth);
             requestString.Append("&msisdnhash=" + Globals.mySettings.phoneNumberHash);
             // Optional targeting is sent only when it is set. Age is sent only when above zero,
-            // and strings only when neither null nor empty.
+            // and strings only when neither null nor empty, with free text percent-encoded.
             if (_age > 0)
             {
                 requestString.Append("&age=" + _age.ToString());
@@ -542,23 +543,23 @@ namespace SOMAWP8
             }
             if (_kws != string.Empty && _kws != null)
             {
-                requestString.Append("&kws=" + _kws);
+                requestString.Append("&kws=" + System.Uri.EscapeDataString(_kws));
             }
             if (_qs != string.Empty && _qs != null)
             {
-                requestString.Append("&qs=" + _qs);
+                requestString.Append("&qs=" + System.Uri.EscapeDataString(_qs));
             }
             if (_city != string.Empty && _city != null)
             {
-                requestString.Append("&city=" + _city);
+                requestString.Append("&city=" + System.Uri.EscapeDataString(_city));
             }
             if (_country != string.Empty && _country != null)
             {
-                requestString.Append("&country=" + _country);
+                requestString.Append("&country=" + System.Uri.EscapeDataString(_country));
             }
             if (_countrycode != string.Empty && _countrycode != null)
             {
-                requestString.Append("&countrycode=" + _countrycode);
+                requestString.Append("&countrycode=" + System.Uri.EscapeDataString(_countrycode));
             }
             // GPS is sent only while LocationUseOK is true, even if a position has already been
             // captured.
@@ -568,11 +569,11 @@ namespace SOMAWP8
             }
             if (_state != string.Empty && _state != null)
             {
-                requestString.Append("&state=" + _state);
+                requestString.Append("&state=" + System.Uri.EscapeDataString(_state));
             }
             if (_zip != string.Empty && _zip != null)
             {
-                requestString.Append("&zip=" + _zip);
+                requestString.Append("&zip=" + System.Uri.EscapeDataString(_zip));
             }
             // bool.ToString gives "True" or "False".
             requestString.Append("&portrait=" + _portrait.ToString());
@@ -798,7 +799,7 @@ namespace SOMAWP8
             }
             if (_adType == "IMG")
             {
-                // Only logged. No event is raised for an image ad without an image link.
+                // An image ad without an image link is logged and reported as error 108.
                 if (_link == string.Empty)
                 {
                     // we will log this error and do our best to do nothing to annoy the user
@@ -808,6 +809,10 @@ namespace SOMAWP8
                         Error2 = document.ToString();
                     }
                     ErrorLog.PutError("no Image url specified in Response XML", "", "", Error2, this);
+                    _status = "error";
+                    _errorCode = "108";
+                    _errorDescription = "No image link in the ad reply";
+                    notifyUser();
                 }
                 else
                 {
@@ -973,9 +978,11 @@ namespace SOMAWP8
                         Deployment.Current.Dispatcher.BeginInvoke(delegate() { processReturnedImage(_adImageFileName); });
                     }
                 }
-                else if (errorMessage1 != "NotFound")
+                else
                 {
-                    ErrorLog.PutError("Error occurred during retrieval of ad Image", errorMessage1, errorMessage2, errorMessage3, this);
+                    // A missing image is not logged, but is reported like any other failure.
+                    if (errorMessage1 != "NotFound")
+                        ErrorLog.PutError("Error occurred during retrieval of ad Image", errorMessage1, errorMessage2, errorMessage3, this);
 
                     _status = "error";
                     _errorCode = "108";

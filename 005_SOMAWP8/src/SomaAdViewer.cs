@@ -1077,8 +1077,13 @@ namespace SOMAWP8
             }
         }
 
+        /// <summary>
+        /// Writes the empty page once, on the first layout pass; later passes, which follow every
+        /// animation and navigation, leave the ad that is shown.
+        /// </summary>
         private void UserControl_LayoutUpdated(object sender, EventArgs e)
         {
+            this.LayoutUpdated -= UserControl_LayoutUpdated;
             string myBackground;
             if (this.Resources["PhoneBackgroundColor"].ToString() == "#FFFFFFFF")
                 myBackground = "#FFFFFFFF";

@@ -184,13 +184,14 @@ namespace SOMAWP8
         private object showAdLock = new object();
 
         /// <summary>
-        /// Reuses an existing somaAd. The handler is attached on every call and removes itself when
-        /// it fires, so each request produces a single callback.
+        /// Reuses an existing somaAd. The handler is attached once, however often this is called,
+        /// and removes itself when it fires, so each request produces a single callback.
         /// </summary>
         public void LoadInterstitial()
         {
 
             if (somaAd == null) somaAd = new SomaAd();
+            somaAd.NewAdAvailable -= new SomaAd.OnNewAdAvailable(somaAd_NewAdAvailable);
             somaAd.NewAdAvailable += new SomaAd.OnNewAdAvailable(somaAd_NewAdAvailable);
             somaAd.Adspace = _adspace;
             somaAd.Pub = _pub;
