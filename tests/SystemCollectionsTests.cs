@@ -158,7 +158,11 @@ namespace Tests
 
             Assert.True(synchronized.IsSynchronized);
             Assert.Equal(1, table["a"]);
-            Assert.Equal(1, ((Hashtable)synchronized.Clone())["a"]);
+            var clone = (Hashtable)synchronized.Clone();
+            synchronized["b"] = 2;
+            Assert.True(clone.IsSynchronized);
+            Assert.Equal(1, clone["a"]);
+            Assert.False(clone.ContainsKey("b"));
         }
     }
 }

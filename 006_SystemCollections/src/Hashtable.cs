@@ -530,14 +530,14 @@ namespace System.Collections
         }
 
         /// <summary>
-        /// The clone wraps the same m_table rather than copying it, so changes through either
-        /// wrapper are seen by both. The two wrappers also lock on different objects.
+        /// The clone wraps a copy of m_table, so changes through either wrapper stay in its own
+        /// table.
         /// </summary>
         public override object Clone()
         {
             lock (this)
             {
-                return new SynchronizedHashtable(m_table);
+                return new SynchronizedHashtable((Hashtable)m_table.Clone());
             }
         }
 
