@@ -17,7 +17,7 @@ namespace Example
             { "003", WinPhoneEssentials },
             { "004", WinPhoneSocialNetworking },
             { "005", Soma },
-            { "006", SystemCollections },
+            { "SystemCollections", SystemCollections },
         };
 
         private static int Main(string[] args)

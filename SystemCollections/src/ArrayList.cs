@@ -300,47 +300,47 @@ namespace System.Collections
       /// handle and calls one member. Non-void results go back as a new handle, and void calls
       /// return -1.
       /// </summary>
-      static public unsafe long bex(long instance, long* args) { unsafe { return GCHandledObjects.ObjectToGCHandle(((ArrayList)GCHandledObjects.GCHandleToObject(instance)).Add(GCHandledObjects.GCHandleToObject(*args))); } }
-      static public unsafe long bey(long instance, long* args) { unsafe { ((ArrayList)GCHandledObjects.GCHandleToObject(instance)).AddRange((ICollection)GCHandledObjects.GCHandleToObject(*args)); return -1; } }
-      static public unsafe long bez(long instance, long* args) { unsafe { return GCHandledObjects.ObjectToGCHandle(((ArrayList)GCHandledObjects.GCHandleToObject(instance)).BinarySearch(GCHandledObjects.GCHandleToObject(*args))); } }
-      static public unsafe long bfa(long instance, long* args) { unsafe { return GCHandledObjects.ObjectToGCHandle(((ArrayList)GCHandledObjects.GCHandleToObject(instance)).BinarySearch(GCHandledObjects.GCHandleToObject(*args), (IComparer)GCHandledObjects.GCHandleToObject(*(args + 1)))); } }
+      static public unsafe long bex(long instance, long* args) { return GCHandledObjects.ObjectToGCHandle(((ArrayList)GCHandledObjects.GCHandleToObject(instance)).Add(GCHandledObjects.GCHandleToObject(*args))); }
+      static public unsafe long bey(long instance, long* args) { ((ArrayList)GCHandledObjects.GCHandleToObject(instance)).AddRange((ICollection)GCHandledObjects.GCHandleToObject(*args)); return -1; }
+      static public unsafe long bez(long instance, long* args) { return GCHandledObjects.ObjectToGCHandle(((ArrayList)GCHandledObjects.GCHandleToObject(instance)).BinarySearch(GCHandledObjects.GCHandleToObject(*args))); }
+      static public unsafe long bfa(long instance, long* args) { return GCHandledObjects.ObjectToGCHandle(((ArrayList)GCHandledObjects.GCHandleToObject(instance)).BinarySearch(GCHandledObjects.GCHandleToObject(*args), (IComparer)GCHandledObjects.GCHandleToObject(*(args + 1)))); }
       /// <summary>
       /// The int arguments are read from the low 32 bits of separate 8-byte slots: slot 0 is index,
       /// slot 1 is count, slots 2 and 3 hold handles.
       /// </summary>
-      static public unsafe long bfb(long instance, long* args) { unsafe { return GCHandledObjects.ObjectToGCHandle(((ArrayList)GCHandledObjects.GCHandleToObject(instance)).BinarySearch(*(int*)args, *(int*)(args + 1), GCHandledObjects.GCHandleToObject(*(((long*)args) + 2)), (IComparer)GCHandledObjects.GCHandleToObject(*(((long*)args) + 3)))); } }
-      static public unsafe long bfc(long instance, long* args) { unsafe { ((ArrayList)GCHandledObjects.GCHandleToObject(instance)).Clear(); return -1; } }
-      static public unsafe long bfd(long instance, long* args) { unsafe { return GCHandledObjects.ObjectToGCHandle(((ArrayList)GCHandledObjects.GCHandleToObject(instance)).Clone()); } }
-      static public unsafe long bfe(long instance, long* args) { unsafe { return GCHandledObjects.ObjectToGCHandle(((ArrayList)GCHandledObjects.GCHandleToObject(instance)).Contains(GCHandledObjects.GCHandleToObject(*args))); } }
-      static public unsafe long bff(long instance, long* args) { unsafe { ((ArrayList)GCHandledObjects.GCHandleToObject(instance)).CopyTo((Array)GCHandledObjects.GCHandleToObject(*args), *(int*)(args + 1)); return -1; } }
-      static public unsafe long bfg(long instance, long* args) { unsafe { return GCHandledObjects.ObjectToGCHandle(((ArrayList)GCHandledObjects.GCHandleToObject(instance)).Capacity); } }
-      static public unsafe long bfh(long instance, long* args) { unsafe { return GCHandledObjects.ObjectToGCHandle(((ArrayList)GCHandledObjects.GCHandleToObject(instance)).Count); } }
-      static public unsafe long bfi(long instance, long* args) { unsafe { return GCHandledObjects.ObjectToGCHandle(((ArrayList)GCHandledObjects.GCHandleToObject(instance)).IsFixedSize); } }
-      static public unsafe long bfj(long instance, long* args) { unsafe { return GCHandledObjects.ObjectToGCHandle(((ArrayList)GCHandledObjects.GCHandleToObject(instance)).IsReadOnly); } }
-      static public unsafe long bfk(long instance, long* args) { unsafe { return GCHandledObjects.ObjectToGCHandle(((ArrayList)GCHandledObjects.GCHandleToObject(instance)).IsSynchronized); } }
-      static public unsafe long bfl(long instance, long* args) { unsafe { return GCHandledObjects.ObjectToGCHandle(((ArrayList)GCHandledObjects.GCHandleToObject(instance))[*(int*)args]); } }
-      static public unsafe long bfm(long instance, long* args) { unsafe { return GCHandledObjects.ObjectToGCHandle(((ArrayList)GCHandledObjects.GCHandleToObject(instance)).SyncRoot); } }
-      static public unsafe long bfn(long instance, long* args) { unsafe { return GCHandledObjects.ObjectToGCHandle(((ArrayList)GCHandledObjects.GCHandleToObject(instance)).GetEnumerator()); } }
-      static public unsafe long bfo(long instance, long* args) { unsafe { return GCHandledObjects.ObjectToGCHandle(((ArrayList)GCHandledObjects.GCHandleToObject(instance)).GetRange(*(int*)args, *(int*)(args + 1))); } }
-      static public unsafe long bfp(long instance, long* args) { unsafe { return GCHandledObjects.ObjectToGCHandle(((ArrayList)GCHandledObjects.GCHandleToObject(instance)).IndexOf(GCHandledObjects.GCHandleToObject(*args))); } }
-      static public unsafe long bfq(long instance, long* args) { unsafe { return GCHandledObjects.ObjectToGCHandle(((ArrayList)GCHandledObjects.GCHandleToObject(instance)).IndexOf(GCHandledObjects.GCHandleToObject(*args), *(int*)(args + 1))); } }
-      static public unsafe long bfr(long instance, long* args) { unsafe { return GCHandledObjects.ObjectToGCHandle(((ArrayList)GCHandledObjects.GCHandleToObject(instance)).IndexOf(GCHandledObjects.GCHandleToObject(*args), *(int*)(args + 1), *(int*)(args + 2))); } }
+      static public unsafe long bfb(long instance, long* args) { return GCHandledObjects.ObjectToGCHandle(((ArrayList)GCHandledObjects.GCHandleToObject(instance)).BinarySearch(*(int*)args, *(int*)(args + 1), GCHandledObjects.GCHandleToObject(*(args + 2)), (IComparer)GCHandledObjects.GCHandleToObject(*(args + 3)))); }
+      static public unsafe long bfc(long instance, long* args) { ((ArrayList)GCHandledObjects.GCHandleToObject(instance)).Clear(); return -1; }
+      static public unsafe long bfd(long instance, long* args) { return GCHandledObjects.ObjectToGCHandle(((ArrayList)GCHandledObjects.GCHandleToObject(instance)).Clone()); }
+      static public unsafe long bfe(long instance, long* args) { return GCHandledObjects.ObjectToGCHandle(((ArrayList)GCHandledObjects.GCHandleToObject(instance)).Contains(GCHandledObjects.GCHandleToObject(*args))); }
+      static public unsafe long bff(long instance, long* args) { ((ArrayList)GCHandledObjects.GCHandleToObject(instance)).CopyTo((Array)GCHandledObjects.GCHandleToObject(*args), *(int*)(args + 1)); return -1; }
+      static public unsafe long bfg(long instance, long* args) { return GCHandledObjects.ObjectToGCHandle(((ArrayList)GCHandledObjects.GCHandleToObject(instance)).Capacity); }
+      static public unsafe long bfh(long instance, long* args) { return GCHandledObjects.ObjectToGCHandle(((ArrayList)GCHandledObjects.GCHandleToObject(instance)).Count); }
+      static public unsafe long bfi(long instance, long* args) { return GCHandledObjects.ObjectToGCHandle(((ArrayList)GCHandledObjects.GCHandleToObject(instance)).IsFixedSize); }
+      static public unsafe long bfj(long instance, long* args) { return GCHandledObjects.ObjectToGCHandle(((ArrayList)GCHandledObjects.GCHandleToObject(instance)).IsReadOnly); }
+      static public unsafe long bfk(long instance, long* args) { return GCHandledObjects.ObjectToGCHandle(((ArrayList)GCHandledObjects.GCHandleToObject(instance)).IsSynchronized); }
+      static public unsafe long bfl(long instance, long* args) { return GCHandledObjects.ObjectToGCHandle(((ArrayList)GCHandledObjects.GCHandleToObject(instance))[*(int*)args]); }
+      static public unsafe long bfm(long instance, long* args) { return GCHandledObjects.ObjectToGCHandle(((ArrayList)GCHandledObjects.GCHandleToObject(instance)).SyncRoot); }
+      static public unsafe long bfn(long instance, long* args) { return GCHandledObjects.ObjectToGCHandle(((ArrayList)GCHandledObjects.GCHandleToObject(instance)).GetEnumerator()); }
+      static public unsafe long bfo(long instance, long* args) { return GCHandledObjects.ObjectToGCHandle(((ArrayList)GCHandledObjects.GCHandleToObject(instance)).GetRange(*(int*)args, *(int*)(args + 1))); }
+      static public unsafe long bfp(long instance, long* args) { return GCHandledObjects.ObjectToGCHandle(((ArrayList)GCHandledObjects.GCHandleToObject(instance)).IndexOf(GCHandledObjects.GCHandleToObject(*args))); }
+      static public unsafe long bfq(long instance, long* args) { return GCHandledObjects.ObjectToGCHandle(((ArrayList)GCHandledObjects.GCHandleToObject(instance)).IndexOf(GCHandledObjects.GCHandleToObject(*args), *(int*)(args + 1))); }
+      static public unsafe long bfr(long instance, long* args) { return GCHandledObjects.ObjectToGCHandle(((ArrayList)GCHandledObjects.GCHandleToObject(instance)).IndexOf(GCHandledObjects.GCHandleToObject(*args), *(int*)(args + 1), *(int*)(args + 2))); }
       /// <summary>
       /// Slot 0 holds the int index and slot 1 holds the value handle. The argument order must
       /// match the native caller.
       /// </summary>
-      static public unsafe long bfs(long instance, long* args) { unsafe { ((ArrayList)GCHandledObjects.GCHandleToObject(instance)).Insert(*(int*)args, GCHandledObjects.GCHandleToObject(*(((long*)args) + 1))); return -1; } }
-      static public unsafe long bft(long instance, long* args) { unsafe { ((ArrayList)GCHandledObjects.GCHandleToObject(instance)).InsertRange(*(int*)args, (ICollection)GCHandledObjects.GCHandleToObject(*(((long*)args) + 1))); return -1; } }
-      static public unsafe long bfu(long instance, long* args) { unsafe { ((ArrayList)GCHandledObjects.GCHandleToObject(instance)).Remove(GCHandledObjects.GCHandleToObject(*args)); return -1; } }
-      static public unsafe long bfv(long instance, long* args) { unsafe { ((ArrayList)GCHandledObjects.GCHandleToObject(instance)).RemoveAt(*(int*)args); return -1; } }
-      static public unsafe long bfw(long instance, long* args) { unsafe { ((ArrayList)GCHandledObjects.GCHandleToObject(instance)).RemoveRange(*(int*)args, *(int*)(args + 1)); return -1; } }
-      static public unsafe long bfx(long instance, long* args) { unsafe { ((ArrayList)GCHandledObjects.GCHandleToObject(instance)).Reverse(); return -1; } }
-      static public unsafe long bfy(long instance, long* args) { unsafe { ((ArrayList)GCHandledObjects.GCHandleToObject(instance)).Capacity = *(int*)args; return -1; } }
-      static public unsafe long bfz(long instance, long* args) { unsafe { ((ArrayList)GCHandledObjects.GCHandleToObject(instance))[*(int*)args] = GCHandledObjects.GCHandleToObject(*(((long*)args) + 1)); return -1; } }
-      static public unsafe long bga(long instance, long* args) { unsafe { ((ArrayList)GCHandledObjects.GCHandleToObject(instance)).Sort(); return -1; } }
-      static public unsafe long bgb(long instance, long* args) { unsafe { ((ArrayList)GCHandledObjects.GCHandleToObject(instance)).Sort((IComparer)GCHandledObjects.GCHandleToObject(*args)); return -1; } }
-      static public unsafe long bgc(long instance, long* args) { unsafe { return GCHandledObjects.ObjectToGCHandle(((ArrayList)GCHandledObjects.GCHandleToObject(instance)).ToArray()); } }
-      static public unsafe long bgd(long instance, long* args) { unsafe { return GCHandledObjects.ObjectToGCHandle(((ArrayList)GCHandledObjects.GCHandleToObject(instance)).ToArray((Type)GCHandledObjects.GCHandleToObject(*args))); } }
+      static public unsafe long bfs(long instance, long* args) { ((ArrayList)GCHandledObjects.GCHandleToObject(instance)).Insert(*(int*)args, GCHandledObjects.GCHandleToObject(*(args + 1))); return -1; }
+      static public unsafe long bft(long instance, long* args) { ((ArrayList)GCHandledObjects.GCHandleToObject(instance)).InsertRange(*(int*)args, (ICollection)GCHandledObjects.GCHandleToObject(*(args + 1))); return -1; }
+      static public unsafe long bfu(long instance, long* args) { ((ArrayList)GCHandledObjects.GCHandleToObject(instance)).Remove(GCHandledObjects.GCHandleToObject(*args)); return -1; }
+      static public unsafe long bfv(long instance, long* args) { ((ArrayList)GCHandledObjects.GCHandleToObject(instance)).RemoveAt(*(int*)args); return -1; }
+      static public unsafe long bfw(long instance, long* args) { ((ArrayList)GCHandledObjects.GCHandleToObject(instance)).RemoveRange(*(int*)args, *(int*)(args + 1)); return -1; }
+      static public unsafe long bfx(long instance, long* args) { ((ArrayList)GCHandledObjects.GCHandleToObject(instance)).Reverse(); return -1; }
+      static public unsafe long bfy(long instance, long* args) { ((ArrayList)GCHandledObjects.GCHandleToObject(instance)).Capacity = *(int*)args; return -1; }
+      static public unsafe long bfz(long instance, long* args) { ((ArrayList)GCHandledObjects.GCHandleToObject(instance))[*(int*)args] = GCHandledObjects.GCHandleToObject(*(args + 1)); return -1; }
+      static public unsafe long bga(long instance, long* args) { ((ArrayList)GCHandledObjects.GCHandleToObject(instance)).Sort(); return -1; }
+      static public unsafe long bgb(long instance, long* args) { ((ArrayList)GCHandledObjects.GCHandleToObject(instance)).Sort((IComparer)GCHandledObjects.GCHandleToObject(*args)); return -1; }
+      static public unsafe long bgc(long instance, long* args) { return GCHandledObjects.ObjectToGCHandle(((ArrayList)GCHandledObjects.GCHandleToObject(instance)).ToArray()); }
+      static public unsafe long bgd(long instance, long* args) { return GCHandledObjects.ObjectToGCHandle(((ArrayList)GCHandledObjects.GCHandleToObject(instance)).ToArray((Type)GCHandledObjects.GCHandleToObject(*args))); }
 
         /// <summary>
         /// Adapts a non-generic IComparer to IComparer&lt;object&gt; so that

@@ -18,9 +18,9 @@ namespace System.Collections
         /// </summary>
         private class Enumerator : IDictionaryEnumerator
         {
-            private readonly global::System.Collections.IDictionaryEnumerator enumerator;
+            private readonly IDictionaryEnumerator enumerator;
 
-            public Enumerator(global::System.Collections.IDictionaryEnumerator enumerator)
+            public Enumerator(IDictionaryEnumerator enumerator)
             {
                 this.enumerator = enumerator;
             }
@@ -319,31 +319,30 @@ namespace System.Collections
       /// Native entry points that resolve handles and return -1 for void calls. bgx is
       /// static-style: it ignores instance and wraps the table passed in slot 0.
       /// </summary>
-      static public unsafe long bge(long instance, long* args) { unsafe { ((Hashtable)GCHandledObjects.GCHandleToObject(instance)).Add(GCHandledObjects.GCHandleToObject(*args), GCHandledObjects.GCHandleToObject(*(((long*)args) + 1))); return -1; } }
-      static public unsafe long bgf(long instance, long* args) { unsafe { ((Hashtable)GCHandledObjects.GCHandleToObject(instance)).Clear(); return -1; } }
-      static public unsafe long bgg(long instance, long* args) { unsafe { return GCHandledObjects.ObjectToGCHandle(((Hashtable)GCHandledObjects.GCHandleToObject(instance)).Clone()); } }
-      static public unsafe long bgh(long instance, long* args) { unsafe { return GCHandledObjects.ObjectToGCHandle(((Hashtable)GCHandledObjects.GCHandleToObject(instance)).Contains(GCHandledObjects.GCHandleToObject(*args))); } }
-      static public unsafe long bgi(long instance, long* args) { unsafe { return GCHandledObjects.ObjectToGCHandle(((Hashtable)GCHandledObjects.GCHandleToObject(instance)).ContainsKey(GCHandledObjects.GCHandleToObject(*args))); } }
-      static public unsafe long bgj(long instance, long* args) { unsafe { return GCHandledObjects.ObjectToGCHandle(((Hashtable)GCHandledObjects.GCHandleToObject(instance)).ContainsValue(GCHandledObjects.GCHandleToObject(*args))); } }
-      static public unsafe long bgk(long instance, long* args) { unsafe { ((Hashtable)GCHandledObjects.GCHandleToObject(instance)).CopyTo((Array)GCHandledObjects.GCHandleToObject(*args), *(int*)(args + 1)); return -1; } }
-      static public unsafe long bgl(long instance, long* args) { unsafe { return GCHandledObjects.ObjectToGCHandle(((Hashtable)GCHandledObjects.GCHandleToObject(instance)).Count); } }
-      static public unsafe long bgm(long instance, long* args) { unsafe { return GCHandledObjects.ObjectToGCHandle(((Hashtable)GCHandledObjects.GCHandleToObject(instance)).IsFixedSize); } }
-      static public unsafe long bgn(long instance, long* args) { unsafe { return GCHandledObjects.ObjectToGCHandle(((Hashtable)GCHandledObjects.GCHandleToObject(instance)).IsReadOnly); } }
-      static public unsafe long bgo(long instance, long* args) { unsafe { return GCHandledObjects.ObjectToGCHandle(((Hashtable)GCHandledObjects.GCHandleToObject(instance)).IsSynchronized); } }
-      static public unsafe long bgp(long instance, long* args) { unsafe { return GCHandledObjects.ObjectToGCHandle(((Hashtable)GCHandledObjects.GCHandleToObject(instance))[GCHandledObjects.GCHandleToObject(*args)]); } }
-      static public unsafe long bgq(long instance, long* args) { unsafe { return GCHandledObjects.ObjectToGCHandle(((Hashtable)GCHandledObjects.GCHandleToObject(instance)).Keys); } }
-      static public unsafe long bgr(long instance, long* args) { unsafe { return GCHandledObjects.ObjectToGCHandle(((Hashtable)GCHandledObjects.GCHandleToObject(instance)).SyncRoot); } }
-      static public unsafe long bgs(long instance, long* args) { unsafe { return GCHandledObjects.ObjectToGCHandle(((Hashtable)GCHandledObjects.GCHandleToObject(instance)).Values); } }
-      static public unsafe long bgt(long instance, long* args) { unsafe { return GCHandledObjects.ObjectToGCHandle(((Hashtable)GCHandledObjects.GCHandleToObject(instance)).GetEnumerator()); } }
-      static public unsafe long bgu(long instance, long* args) { unsafe { return GCHandledObjects.ObjectToGCHandle(((Hashtable)GCHandledObjects.GCHandleToObject(instance)).GetHash(GCHandledObjects.GCHandleToObject(*args))); } }
-      static public unsafe long bgv(long instance, long* args) { unsafe { ((Hashtable)GCHandledObjects.GCHandleToObject(instance)).Remove(GCHandledObjects.GCHandleToObject(*args)); return -1; } }
-      static public unsafe long bgw(long instance, long* args) { unsafe { ((Hashtable)GCHandledObjects.GCHandleToObject(instance))[GCHandledObjects.GCHandleToObject(*args)] = GCHandledObjects.GCHandleToObject(*(((long*)args) + 1)); return -1; } }
-      static public unsafe long bgx(long instance, long* args) { unsafe { return GCHandledObjects.ObjectToGCHandle(Synchronized((Hashtable)GCHandledObjects.GCHandleToObject(*args))); } }
+      static public unsafe long bge(long instance, long* args) { ((Hashtable)GCHandledObjects.GCHandleToObject(instance)).Add(GCHandledObjects.GCHandleToObject(*args), GCHandledObjects.GCHandleToObject(*(args + 1))); return -1; }
+      static public unsafe long bgf(long instance, long* args) { ((Hashtable)GCHandledObjects.GCHandleToObject(instance)).Clear(); return -1; }
+      static public unsafe long bgg(long instance, long* args) { return GCHandledObjects.ObjectToGCHandle(((Hashtable)GCHandledObjects.GCHandleToObject(instance)).Clone()); }
+      static public unsafe long bgh(long instance, long* args) { return GCHandledObjects.ObjectToGCHandle(((Hashtable)GCHandledObjects.GCHandleToObject(instance)).Contains(GCHandledObjects.GCHandleToObject(*args))); }
+      static public unsafe long bgi(long instance, long* args) { return GCHandledObjects.ObjectToGCHandle(((Hashtable)GCHandledObjects.GCHandleToObject(instance)).ContainsKey(GCHandledObjects.GCHandleToObject(*args))); }
+      static public unsafe long bgj(long instance, long* args) { return GCHandledObjects.ObjectToGCHandle(((Hashtable)GCHandledObjects.GCHandleToObject(instance)).ContainsValue(GCHandledObjects.GCHandleToObject(*args))); }
+      static public unsafe long bgk(long instance, long* args) { ((Hashtable)GCHandledObjects.GCHandleToObject(instance)).CopyTo((Array)GCHandledObjects.GCHandleToObject(*args), *(int*)(args + 1)); return -1; }
+      static public unsafe long bgl(long instance, long* args) { return GCHandledObjects.ObjectToGCHandle(((Hashtable)GCHandledObjects.GCHandleToObject(instance)).Count); }
+      static public unsafe long bgm(long instance, long* args) { return GCHandledObjects.ObjectToGCHandle(((Hashtable)GCHandledObjects.GCHandleToObject(instance)).IsFixedSize); }
+      static public unsafe long bgn(long instance, long* args) { return GCHandledObjects.ObjectToGCHandle(((Hashtable)GCHandledObjects.GCHandleToObject(instance)).IsReadOnly); }
+      static public unsafe long bgo(long instance, long* args) { return GCHandledObjects.ObjectToGCHandle(((Hashtable)GCHandledObjects.GCHandleToObject(instance)).IsSynchronized); }
+      static public unsafe long bgp(long instance, long* args) { return GCHandledObjects.ObjectToGCHandle(((Hashtable)GCHandledObjects.GCHandleToObject(instance))[GCHandledObjects.GCHandleToObject(*args)]); }
+      static public unsafe long bgq(long instance, long* args) { return GCHandledObjects.ObjectToGCHandle(((Hashtable)GCHandledObjects.GCHandleToObject(instance)).Keys); }
+      static public unsafe long bgr(long instance, long* args) { return GCHandledObjects.ObjectToGCHandle(((Hashtable)GCHandledObjects.GCHandleToObject(instance)).SyncRoot); }
+      static public unsafe long bgs(long instance, long* args) { return GCHandledObjects.ObjectToGCHandle(((Hashtable)GCHandledObjects.GCHandleToObject(instance)).Values); }
+      static public unsafe long bgt(long instance, long* args) { return GCHandledObjects.ObjectToGCHandle(((Hashtable)GCHandledObjects.GCHandleToObject(instance)).GetEnumerator()); }
+      static public unsafe long bgu(long instance, long* args) { return GCHandledObjects.ObjectToGCHandle(((Hashtable)GCHandledObjects.GCHandleToObject(instance)).GetHash(GCHandledObjects.GCHandleToObject(*args))); }
+      static public unsafe long bgv(long instance, long* args) { ((Hashtable)GCHandledObjects.GCHandleToObject(instance)).Remove(GCHandledObjects.GCHandleToObject(*args)); return -1; }
+      static public unsafe long bgw(long instance, long* args) { ((Hashtable)GCHandledObjects.GCHandleToObject(instance))[GCHandledObjects.GCHandleToObject(*args)] = GCHandledObjects.GCHandleToObject(*(args + 1)); return -1; }
+      static public unsafe long bgx(long instance, long* args) { return GCHandledObjects.ObjectToGCHandle(Synchronized((Hashtable)GCHandledObjects.GCHandleToObject(*args))); }
       /// <summary>
-      /// Calls the explicit IEnumerable implementation, which yields the same Enumerator as bge's
-      /// sibling bgt.
+      /// Calls the explicit IEnumerable implementation, which yields the same Enumerator as bgt.
       /// </summary>
-      static public unsafe long bgy(long instance, long* args) { unsafe { return GCHandledObjects.ObjectToGCHandle(((IEnumerable)(Hashtable)GCHandledObjects.GCHandleToObject(instance)).GetEnumerator()); } }
+      static public unsafe long bgy(long instance, long* args) { return GCHandledObjects.ObjectToGCHandle(((IEnumerable)(Hashtable)GCHandledObjects.GCHandleToObject(instance)).GetEnumerator()); }
     }
 
 
