@@ -13,7 +13,7 @@ namespace Example
         private static readonly Dictionary<string, Action> parts = new Dictionary<string, Action>
         {
             { "001", Analytics },
-            { "002", Facebook },
+            { "Facebook", Facebook },
             { "003", WinPhoneEssentials },
             { "004", WinPhoneSocialNetworking },
             { "005", Soma },

@@ -32,12 +32,12 @@ namespace UnityEngine.Internal.Types
         /// </summary>
         public unsafe static long InvokeApi( long instance, long* args )
         {
-            ((global::Facebook.IFacebook)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).API( global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[0] ), (global::Facebook.HttpMethod)WinRTBridge.GCHandledObjects.GCHandleToObject( ((long*)args)[1] ), (global::System.Collections.Generic.Dictionary<string, string>)WinRTBridge.GCHandledObjects.GCHandleToObject( ((long*)args)[2] ), (global::Facebook.FacebookDelegate)WinRTBridge.GCHandledObjects.GCHandleToObject( ((long*)args)[3] ) );
+            ((global::Facebook.IFacebook)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).API( global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[0] ), (global::Facebook.HttpMethod)WinRTBridge.GCHandledObjects.GCHandleToObject( args[1] ), (global::System.Collections.Generic.Dictionary<string, string>)WinRTBridge.GCHandledObjects.GCHandleToObject( args[2] ), (global::Facebook.FacebookDelegate)WinRTBridge.GCHandledObjects.GCHandleToObject( args[3] ) );
             return -1;
         }
         public unsafe static long InvokeApiWithForm( long instance, long* args )
         {
-            ((global::Facebook.IFacebook)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).API( global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[0] ), (global::Facebook.HttpMethod)WinRTBridge.GCHandledObjects.GCHandleToObject( ((long*)args)[1] ), (global::UnityEngine.WWWForm)WinRTBridge.GCHandledObjects.GCHandleToObject( ((long*)args)[2] ), (global::Facebook.FacebookDelegate)WinRTBridge.GCHandledObjects.GCHandleToObject( ((long*)args)[3] ) );
+            ((global::Facebook.IFacebook)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).API( global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[0] ), (global::Facebook.HttpMethod)WinRTBridge.GCHandledObjects.GCHandleToObject( args[1] ), (global::UnityEngine.WWWForm)WinRTBridge.GCHandledObjects.GCHandleToObject( args[2] ), (global::Facebook.FacebookDelegate)WinRTBridge.GCHandledObjects.GCHandleToObject( args[3] ) );
             return -1;
         }
         /// <summary>
@@ -46,7 +46,7 @@ namespace UnityEngine.Internal.Types
         /// </summary>
         public unsafe static long InvokeAppEventsLogEvent( long instance, long* args )
         {
-            ((global::Facebook.IFacebook)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).AppEventsLogEvent( global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[0] ), (global::System.Nullable<float>)WinRTBridge.GCHandledObjects.GCHandleToObject( ((long*)args)[1] ), (global::System.Collections.Generic.Dictionary<string, object>)WinRTBridge.GCHandledObjects.GCHandleToObject( ((long*)args)[2] ) );
+            ((global::Facebook.IFacebook)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).AppEventsLogEvent( global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[0] ), (global::System.Nullable<float>)WinRTBridge.GCHandledObjects.GCHandleToObject( args[1] ), (global::System.Collections.Generic.Dictionary<string, object>)WinRTBridge.GCHandledObjects.GCHandleToObject( args[2] ) );
             return -1;
         }
         /// <summary>
@@ -55,7 +55,7 @@ namespace UnityEngine.Internal.Types
         /// </summary>
         public unsafe static long InvokeAppEventsLogPurchase( long instance, long* args )
         {
-            ((global::Facebook.IFacebook)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).AppEventsLogPurchase( (global::System.Single)((System.Single*)args)[0], global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[1] ), (global::System.Collections.Generic.Dictionary<string, object>)WinRTBridge.GCHandledObjects.GCHandleToObject( ((long*)args)[2] ) );
+            ((global::Facebook.IFacebook)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).AppEventsLogPurchase( ((float*)args)[0], global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[1] ), (global::System.Collections.Generic.Dictionary<string, object>)WinRTBridge.GCHandledObjects.GCHandleToObject( args[2] ) );
             return -1;
         }
         /// <summary>
@@ -64,7 +64,7 @@ namespace UnityEngine.Internal.Types
         /// </summary>
         public unsafe static long InvokeAppRequestWithRecipients( long instance, long* args )
         {
-            ((global::Facebook.IFacebook)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).AppRequest( global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[0] ), (global::System.String[])WinRTBridge.GCHandledObjects.GCHandleToPinnedArrayObject( ((long*)args)[1] ), global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[2] ), (global::System.String[])WinRTBridge.GCHandledObjects.GCHandleToPinnedArrayObject( ((long*)args)[3] ), (global::System.Nullable<int>)WinRTBridge.GCHandledObjects.GCHandleToObject( ((long*)args)[4] ), global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[5] ), global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[6] ), (global::Facebook.FacebookDelegate)WinRTBridge.GCHandledObjects.GCHandleToObject( ((long*)args)[7] ) );
+            ((global::Facebook.IFacebook)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).AppRequest( global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[0] ), (global::System.String[])WinRTBridge.GCHandledObjects.GCHandleToPinnedArrayObject( args[1] ), global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[2] ), (global::System.String[])WinRTBridge.GCHandledObjects.GCHandleToPinnedArrayObject( args[3] ), (global::System.Nullable<int>)WinRTBridge.GCHandledObjects.GCHandleToObject( args[4] ), global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[5] ), global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[6] ), (global::Facebook.FacebookDelegate)WinRTBridge.GCHandledObjects.GCHandleToObject( args[7] ) );
             return -1;
         }
         /// <summary>
@@ -73,7 +73,7 @@ namespace UnityEngine.Internal.Types
         /// </summary>
         public unsafe static long InvokeAppRequestWithAction( long instance, long* args )
         {
-            ((global::Facebook.IFacebook)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).AppRequest( global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[0] ), (global::Facebook.OGActionType)WinRTBridge.GCHandledObjects.GCHandleToObject( ((long*)args)[1] ), global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[2] ), (global::System.String[])WinRTBridge.GCHandledObjects.GCHandleToPinnedArrayObject( ((long*)args)[3] ), global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[4] ), (global::System.String[])WinRTBridge.GCHandledObjects.GCHandleToPinnedArrayObject( ((long*)args)[5] ), (global::System.Nullable<int>)WinRTBridge.GCHandledObjects.GCHandleToObject( ((long*)args)[6] ), global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[7] ), global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[8] ), (global::Facebook.FacebookDelegate)WinRTBridge.GCHandledObjects.GCHandleToObject( ((long*)args)[9] ) );
+            ((global::Facebook.IFacebook)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).AppRequest( global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[0] ), (global::Facebook.OGActionType)WinRTBridge.GCHandledObjects.GCHandleToObject( args[1] ), global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[2] ), (global::System.String[])WinRTBridge.GCHandledObjects.GCHandleToPinnedArrayObject( args[3] ), global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[4] ), (global::System.String[])WinRTBridge.GCHandledObjects.GCHandleToPinnedArrayObject( args[5] ), (global::System.Nullable<int>)WinRTBridge.GCHandledObjects.GCHandleToObject( args[6] ), global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[7] ), global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[8] ), (global::Facebook.FacebookDelegate)WinRTBridge.GCHandledObjects.GCHandleToObject( args[9] ) );
             return -1;
         }
         /// <summary>
@@ -82,7 +82,7 @@ namespace UnityEngine.Internal.Types
         /// </summary>
         public unsafe static long InvokeFeedRequest( long instance, long* args )
         {
-            ((global::Facebook.IFacebook)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).FeedRequest( global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[0] ), global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[1] ), global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[2] ), global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[3] ), global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[4] ), global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[5] ), global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[6] ), global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[7] ), global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[8] ), global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[9] ), (global::System.Collections.Generic.Dictionary<string, global::System.String[]>)WinRTBridge.GCHandledObjects.GCHandleToObject( ((long*)args)[10] ), (global::Facebook.FacebookDelegate)WinRTBridge.GCHandledObjects.GCHandleToObject( ((long*)args)[11] ) );
+            ((global::Facebook.IFacebook)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).FeedRequest( global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[0] ), global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[1] ), global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[2] ), global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[3] ), global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[4] ), global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[5] ), global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[6] ), global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[7] ), global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[8] ), global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[9] ), (global::System.Collections.Generic.Dictionary<string, global::System.String[]>)WinRTBridge.GCHandledObjects.GCHandleToObject( args[10] ), (global::Facebook.FacebookDelegate)WinRTBridge.GCHandledObjects.GCHandleToObject( args[11] ) );
             return -1;
         }
         /// <summary>
@@ -115,12 +115,12 @@ namespace UnityEngine.Internal.Types
         }
         public unsafe static long InvokeGetAuthResponse( long instance, long* args )
         {
-            ((global::Facebook.IFacebook)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).GetAuthResponse( (global::Facebook.FacebookDelegate)WinRTBridge.GCHandledObjects.GCHandleToObject( ((long*)args)[0] ) );
+            ((global::Facebook.IFacebook)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).GetAuthResponse( (global::Facebook.FacebookDelegate)WinRTBridge.GCHandledObjects.GCHandleToObject( args[0] ) );
             return -1;
         }
         public unsafe static long InvokeGetDeepLink( long instance, long* args )
         {
-            ((global::Facebook.IFacebook)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).GetDeepLink( (global::Facebook.FacebookDelegate)WinRTBridge.GCHandledObjects.GCHandleToObject( ((long*)args)[0] ) );
+            ((global::Facebook.IFacebook)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).GetDeepLink( (global::Facebook.FacebookDelegate)WinRTBridge.GCHandledObjects.GCHandleToObject( args[0] ) );
             return -1;
         }
         /// <summary>
@@ -130,12 +130,12 @@ namespace UnityEngine.Internal.Types
         /// </summary>
         public unsafe static long InvokeInit( long instance, long* args )
         {
-            ((global::Facebook.IFacebook)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).Init( (global::Facebook.InitDelegate)WinRTBridge.GCHandledObjects.GCHandleToObject( ((long*)args)[0] ), global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[1] ), *(System.Byte*)&args[2] != 0, *(System.Byte*)&args[3] != 0, *(System.Byte*)&args[4] != 0, *(System.Byte*)&args[5] != 0, global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[6] ), global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[7] ), *(System.Byte*)&args[8] != 0, (global::Facebook.HideUnityDelegate)WinRTBridge.GCHandledObjects.GCHandleToObject( ((long*)args)[9] ) );
+            ((global::Facebook.IFacebook)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).Init( (global::Facebook.InitDelegate)WinRTBridge.GCHandledObjects.GCHandleToObject( args[0] ), global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[1] ), *(System.Byte*)&args[2] != 0, *(System.Byte*)&args[3] != 0, *(System.Byte*)&args[4] != 0, *(System.Byte*)&args[5] != 0, global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[6] ), global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[7] ), *(System.Byte*)&args[8] != 0, (global::Facebook.HideUnityDelegate)WinRTBridge.GCHandledObjects.GCHandleToObject( args[9] ) );
             return -1;
         }
         public unsafe static long InvokeLogin( long instance, long* args )
         {
-            ((global::Facebook.IFacebook)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).Login( global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[0] ), (global::Facebook.FacebookDelegate)WinRTBridge.GCHandledObjects.GCHandleToObject( ((long*)args)[1] ) );
+            ((global::Facebook.IFacebook)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).Login( global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[0] ), (global::Facebook.FacebookDelegate)WinRTBridge.GCHandledObjects.GCHandleToObject( args[1] ) );
             return -1;
         }
         public unsafe static long InvokeLogout( long instance, long* args )
@@ -150,12 +150,12 @@ namespace UnityEngine.Internal.Types
         /// </summary>
         public unsafe static long InvokePay( long instance, long* args )
         {
-            ((global::Facebook.IFacebook)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).Pay( global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[0] ), global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[1] ), (global::System.Int32)((System.Int32*)args)[4], (global::System.Nullable<int>)WinRTBridge.GCHandledObjects.GCHandleToObject( ((long*)args)[3] ), (global::System.Nullable<int>)WinRTBridge.GCHandledObjects.GCHandleToObject( ((long*)args)[4] ), global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[5] ), global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[6] ), global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[7] ), (global::Facebook.FacebookDelegate)WinRTBridge.GCHandledObjects.GCHandleToObject( ((long*)args)[8] ) );
+            ((global::Facebook.IFacebook)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).Pay( global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[0] ), global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[1] ), ((int*)args)[4], (global::System.Nullable<int>)WinRTBridge.GCHandledObjects.GCHandleToObject( args[3] ), (global::System.Nullable<int>)WinRTBridge.GCHandledObjects.GCHandleToObject( args[4] ), global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[5] ), global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[6] ), global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[7] ), (global::Facebook.FacebookDelegate)WinRTBridge.GCHandledObjects.GCHandleToObject( args[8] ) );
             return -1;
         }
         public unsafe static long InvokePublishInstall( long instance, long* args )
         {
-            ((global::Facebook.IFacebook)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).PublishInstall( global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[0] ), (global::Facebook.FacebookDelegate)WinRTBridge.GCHandledObjects.GCHandleToObject( ((long*)args)[1] ) );
+            ((global::Facebook.IFacebook)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).PublishInstall( global::System.Runtime.InteropServices.Marshal.PtrToStringUni( ((System.IntPtr*)args)[0] ), (global::Facebook.FacebookDelegate)WinRTBridge.GCHandledObjects.GCHandleToObject( args[1] ) );
             return -1;
         }
         /// <summary>
@@ -163,7 +163,7 @@ namespace UnityEngine.Internal.Types
         /// </summary>
         public unsafe static long SetDialogMode( long instance, long* args )
         {
-            ((global::Facebook.IFacebook)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).DialogMode = (global::System.Int32)((System.Int32*)args)[0];
+            ((global::Facebook.IFacebook)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).DialogMode = ((int*)args)[0];
             return -1;
         }
         /// <summary>
@@ -171,7 +171,7 @@ namespace UnityEngine.Internal.Types
         /// </summary>
         public unsafe static long SetLimitEventUsage( long instance, long* args )
         {
-            ((global::Facebook.IFacebook)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).LimitEventUsage = *(System.Byte*)&((System.Boolean*)args)[0] != 0;
+            ((global::Facebook.IFacebook)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).LimitEventUsage = *(byte*)args != 0;
             return -1;
         }
     }
