@@ -14,7 +14,7 @@ namespace Example
         {
             { "001", Analytics },
             { "Facebook", Facebook },
-            { "003", WinPhoneEssentials },
+            { "WinPhoneEssentials", WinPhoneEssentials },
             { "004", WinPhoneSocialNetworking },
             { "005", Soma },
             { "SystemCollections", SystemCollections },

@@ -197,12 +197,12 @@ namespace Prime31.WinPhoneEssentials
 
 		public static unsafe Int64 ConvertToNativeTileNative( Int64 instance, Int64* args )
 		{
-			return WinRTBridge.GCHandledObjects.ObjectToGCHandle( (object)prime31ShellTileToNative( (ShellTileData)WinRTBridge.GCHandledObjects.GCHandleToObject( *args ) ) );
+			return WinRTBridge.GCHandledObjects.ObjectToGCHandle( prime31ShellTileToNative( (ShellTileData)WinRTBridge.GCHandledObjects.GCHandleToObject( *args ) ) );
 		}
 
 		public static unsafe Int64 GetTotalActiveLiveTilesNative( Int64 instance, Int64* args )
 		{
-			return WinRTBridge.GCHandledObjects.ObjectToGCHandle( (object)totalActiveLiveTiles() );
+			return WinRTBridge.GCHandledObjects.ObjectToGCHandle( totalActiveLiveTiles() );
 		}
 
 		public static unsafe Int64 UpdateApplicationTileNative( Int64 instance, Int64* args )
@@ -213,7 +213,7 @@ namespace Prime31.WinPhoneEssentials
 
 		public static unsafe Int64 UriFromStringNative( Int64 instance, Int64* args )
 		{
-			return WinRTBridge.GCHandledObjects.ObjectToGCHandle( (object)uriFromString( Marshal.PtrToStringUni( *(IntPtr*)args ) ) );
+			return WinRTBridge.GCHandledObjects.ObjectToGCHandle( uriFromString( Marshal.PtrToStringUni( *(IntPtr*)args ) ) );
 		}
 
 	}

@@ -21,7 +21,7 @@ namespace Prime31.WinPhoneEssentials
 
 		public static unsafe Int64 GetTitleNative( Int64 instance, Int64* args )
 		{
-			return WinRTBridge.GCHandledObjects.ObjectToGCHandle( (object)((ShellTileData)WinRTBridge.GCHandledObjects.GCHandleToObject( instance )).title );
+			return WinRTBridge.GCHandledObjects.ObjectToGCHandle( ((ShellTileData)WinRTBridge.GCHandledObjects.GCHandleToObject( instance )).title );
 		}
 
 		public static unsafe Int64 SetTitleNative( Int64 instance, Int64* args )

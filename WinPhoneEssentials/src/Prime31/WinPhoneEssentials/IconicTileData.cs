@@ -27,7 +27,7 @@ namespace Prime31.WinPhoneEssentials
 
 		public static unsafe Int64 GetBackgroundColorNative( Int64 instance, Int64* args )
 		{
-			return WinRTBridge.GCHandledObjects.ObjectToGCHandle( (object)((IconicTileData)WinRTBridge.GCHandledObjects.GCHandleToObject( instance )).backgroundColor );
+			return WinRTBridge.GCHandledObjects.ObjectToGCHandle( ((IconicTileData)WinRTBridge.GCHandledObjects.GCHandleToObject( instance )).backgroundColor );
 		}
 
 		public static unsafe Int64 GetIconImageNative( Int64 instance, Int64* args )
