@@ -15,7 +15,7 @@ namespace Example
             { "001", Analytics },
             { "Facebook", Facebook },
             { "WinPhoneEssentials", WinPhoneEssentials },
-            { "004", WinPhoneSocialNetworking },
+            { "WinPhoneSocialNetworking", WinPhoneSocialNetworking },
             { "005", Soma },
             { "SystemCollections", SystemCollections },
         };

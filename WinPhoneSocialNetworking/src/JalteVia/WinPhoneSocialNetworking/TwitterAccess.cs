@@ -374,7 +374,6 @@ namespace Prime31.WinPhoneSocialNetworking
 						}
 						else
 						{
-							var errorMsg = result.description;
 							completionHandler( resultObj, result.description ?? "Unknown Error" );
 						}
 					}

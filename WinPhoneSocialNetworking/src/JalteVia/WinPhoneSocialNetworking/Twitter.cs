@@ -173,14 +173,13 @@ namespace JalteVia.WinPhoneSocialNetworking
 			parameters.Add( "oauth_timestamp", generateSinceEpoch() );
 			parameters.Add( "oauth_version", _oauthVersion );
 			
-			var result = await PostData( _requestTokenUrl, parameters );
-			return result;
+			return await PostData( _requestTokenUrl, parameters );
 		}
 
 
 		static async Task<TwitterPostResults> internalLogin( string requestToken, string callbackUri )
 		{
-			var authenticationUrl = "https://api.twitter.com/oauth/authorize?oauth_token=" + requestToken;
+			var authenticationUrl = _authorizeUrl + "?oauth_token=" + requestToken;
 
 			Log.logHigh( "in internalLogin prepping web view" );
 
@@ -226,8 +225,7 @@ namespace JalteVia.WinPhoneSocialNetworking
 			requestParams.Add( "oauth_verifier", Uri.EscapeDataString( oauthVerifier ) );
 
 
-			var result = await PostData( _accessTokenUrl, parameters, requestParams );
-			return result;
+			return await PostData( _accessTokenUrl, parameters, requestParams );
 		}
 
 
@@ -339,8 +337,7 @@ namespace JalteVia.WinPhoneSocialNetworking
 				}
 			});
 			
-			var result = await tsc.Task;
-			return result;
+			return await tsc.Task;
 		}
 
 
@@ -368,8 +365,7 @@ namespace JalteVia.WinPhoneSocialNetworking
 			hmac.Key = Encoding.UTF8.GetBytes( key );
 			var messageBytes = Encoding.UTF8.GetBytes( message );
 			var hash = hmac.ComputeHash( messageBytes );
-			var b64 = Convert.ToBase64String( hash );
-			return b64;
+			return Convert.ToBase64String( hash );
 		}
 
 
@@ -401,8 +397,7 @@ namespace JalteVia.WinPhoneSocialNetworking
 
 			// A missing request dictionary becomes an empty body string, not null, so a content
 			// object is always attached.
-			var result = await PostData( url, headers, requestDictionary == null ? string.Empty : requestDictionary.ToString() );
-			return result;
+			return await PostData( url, headers, requestDictionary == null ? string.Empty : requestDictionary.ToString() );
 		}
 
 
