@@ -16,7 +16,7 @@ namespace Example
             { "Facebook", Facebook },
             { "WinPhoneEssentials", WinPhoneEssentials },
             { "WinPhoneSocialNetworking", WinPhoneSocialNetworking },
-            { "005", Soma },
+            { "SOMAWP8", Soma },
             { "SystemCollections", SystemCollections },
         };
 

@@ -69,7 +69,7 @@ namespace SOMAWP8
                     // exception's message and status are recorded instead.
                     if (we.Status.ToString() == "Timeout" || we.Response == null)
                     {
-                        somaAd.errorMessage1 = we.Message.ToString();
+                        somaAd.errorMessage1 = we.Message;
                         somaAd.errorMessage3 = we.Status.ToString();
                     }
                     else
@@ -141,7 +141,7 @@ namespace SOMAWP8
                     somaAd.errorMessage2 = "Get File Failed";
                     if (we.Status.ToString() == "Timeout" || we.Response == null)
                     {
-                        somaAd.errorMessage1 = we.Message.ToString();
+                        somaAd.errorMessage1 = we.Message;
                         somaAd.errorMessage3 = we.Status.ToString();
                     }
                     else

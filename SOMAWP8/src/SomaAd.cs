@@ -199,7 +199,7 @@ namespace SOMAWP8
                     GeoCoordinate c = watcher.Position.Location;
                     // "%2C" is a URL-encoded comma. For example, 47.6 and -122.3 give
                     // "47.6%2C-122.3", with a dot whatever the phone's culture.
-                    _gps = ((Double)c.Latitude).ToString(CultureInfo.InvariantCulture) + "%2C" + ((Double)c.Longitude).ToString(CultureInfo.InvariantCulture);
+                    _gps = c.Latitude.ToString(CultureInfo.InvariantCulture) + "%2C" + c.Longitude.ToString(CultureInfo.InvariantCulture);
                     watcher.Stop();
                     break;
             }
