@@ -45,7 +45,7 @@ namespace Example
                 report = CollectorService.Reports.Select(body =>
                 {
                     var payload = new ReportPayload();
-                    payload.ReceiveEvent(new BinarySessionReader(new MemoryStream(body)));
+                    payload.LoadFrom(new BinarySessionReader(new MemoryStream(body)));
                     return payload;
                 }).LastOrDefault(p => p.Sessions.Any(s => s.SessionId == ended));
                 if (i % 4 == 3)

@@ -12,7 +12,7 @@ namespace Example
     {
         private static readonly Dictionary<string, Action> parts = new Dictionary<string, Action>
         {
-            { "001", Analytics },
+            { "Analytics", Analytics },
             { "Facebook", Facebook },
             { "WinPhoneEssentials", WinPhoneEssentials },
             { "WinPhoneSocialNetworking", WinPhoneSocialNetworking },

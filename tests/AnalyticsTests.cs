@@ -68,7 +68,7 @@ namespace Tests
         private static ReportPayload Decode(byte[] body)
         {
             var payload = new ReportPayload();
-            payload.ReceiveEvent(new BinarySessionReader(new MemoryStream(body)));
+            payload.LoadFrom(new BinarySessionReader(new MemoryStream(body)));
             return payload;
         }
 

@@ -50,15 +50,15 @@ namespace Analytics
 				this.accuracy = value;
 			}
 		}
-		public void ReceiveEvent(BinarySessionReader reader)
+		public void LoadFrom(BinarySessionReader reader)
 		{
-			// Fields are read in the same order ReceiveResponse writes them: two doubles, then a
+			// Fields are read in the same order WriteTo writes them: two doubles, then a
 			// float. Changing either side alone shifts every later field in the stream.
 			this.Latitude = reader.ReadDouble();
 			this.Longitude = reader.ReadDouble();
 			this.Accuracy = reader.ReadFloat();
 		}
-		public void ReceiveResponse(IDataWriter writer)
+		public void WriteTo(IDataWriter writer)
 		{
 			writer.Write(this.Latitude);
 			writer.Write(this.Longitude);
@@ -73,12 +73,12 @@ namespace Analytics
 		/// </summary>
 		public static unsafe long SerializeNative(long instance, long* args)
 		{
-			((GeoPosition)(GCHandledObjects.GCHandleToObject(instance))).ReceiveResponse((IDataWriter)(GCHandledObjects.GCHandleToObject(*args)));
+			((GeoPosition)(GCHandledObjects.GCHandleToObject(instance))).WriteTo((IDataWriter)(GCHandledObjects.GCHandleToObject(*args)));
 			return -1;
 		}
 		public static unsafe long DeserializeNative(long instance, long* args)
 		{
-			((GeoPosition)(GCHandledObjects.GCHandleToObject(instance))).ReceiveEvent((BinarySessionReader)(GCHandledObjects.GCHandleToObject(*args)));
+			((GeoPosition)(GCHandledObjects.GCHandleToObject(instance))).LoadFrom((BinarySessionReader)(GCHandledObjects.GCHandleToObject(*args)));
 			return -1;
 		}
 		public static unsafe long GetAccuracyNative(long instance, long* args)

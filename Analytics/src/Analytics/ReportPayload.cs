@@ -28,7 +28,7 @@ namespace Analytics
 		{
 			get
 			{
-				return 15;
+				return PlatformIdValue;
 			}
 		}
 
@@ -36,7 +36,7 @@ namespace Analytics
 		{
 			get
 			{
-				return 0;
+				return ReportTypeValue;
 			}
 		}
 
@@ -44,7 +44,7 @@ namespace Analytics
 		{
 			get
 			{
-				return 0L;
+				return ReservedValue;
 			}
 		}
 
@@ -52,7 +52,7 @@ namespace Analytics
 		{
 			get
 			{
-				return 0;
+				return ErrorCodeValue;
 			}
 		}
 
@@ -60,7 +60,7 @@ namespace Analytics
 		{
 			get
 			{
-				return 9;
+				return MessageKindValue;
 			}
 		}
 
@@ -68,7 +68,7 @@ namespace Analytics
 		{
 			get
 			{
-				return 15;
+				return PlatformCodeValue;
 			}
 		}
 
@@ -118,7 +118,7 @@ namespace Analytics
 		{
 			get
 			{
-				return 0;
+				return ResultCodeValue;
 			}
 		}
 
@@ -193,7 +193,7 @@ namespace Analytics
 		}
 
 		/// <summary>
-		/// Starts with empty lists rather than null so the instance can be used before ReceiveEvent
+		/// Starts with empty lists rather than null so the instance can be used before LoadFrom
 		/// replaces them.
 		/// </summary>
 		public ReportPayload()
@@ -238,10 +238,10 @@ namespace Analytics
 		}
 
 		/// <summary>
-		/// Reads fields in exactly the order ReceiveResponse writes them. The constant header
+		/// Reads fields in exactly the order WriteTo writes them. The constant header
 		/// fields are consumed only to keep the stream aligned, and their values are not kept.
 		/// </summary>
-		public void ReceiveEvent(BinarySessionReader reader)
+		public void LoadFrom(BinarySessionReader reader)
 		{
 			Logger.Log(StringTable.Get(974));
 			ushort platformId = reader.ReadUInt16();
@@ -264,10 +264,10 @@ namespace Analytics
 		}
 
 		/// <summary>
-		/// Field order and widths must stay in step with ReceiveEvent: four ushorts and a long in
+		/// Field order and widths must stay in step with LoadFrom: four ushorts and a long in
 		/// the header, then time, key, version, result code, id, two times and two lists.
 		/// </summary>
-		public void ReceiveResponse(IDataWriter writer)
+		public void WriteTo(IDataWriter writer)
 		{
 			Logger.Log(StringTable.Get(1072));
 			writer.Write(this.PlatformId);
@@ -316,7 +316,7 @@ namespace Analytics
 		/// </summary>
 		public static unsafe long ExportWriteTo(long instance, long* args)
 		{
-			((ReportPayload)(object)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).ReceiveResponse((IDataWriter)(object)WinRTBridge.GCHandledObjects.GCHandleToObject((*args)));
+			((ReportPayload)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).WriteTo((IDataWriter)WinRTBridge.GCHandledObjects.GCHandleToObject((*args)));
 			return -1L;
 		}
 		/// <summary>
@@ -325,47 +325,47 @@ namespace Analytics
 		/// </summary>
 		public static unsafe long ExportGetFlurryIdHandle(long instance, long* args)
 		{
-			return WinRTBridge.GCHandledObjects.ObjectToGCHandle((object)ReportPayload.CreateFlurryId());
+			return WinRTBridge.GCHandledObjects.ObjectToGCHandle(ReportPayload.CreateFlurryId());
 		}
 		public static unsafe long ExportReadFrom(long instance, long* args)
 		{
-			((ReportPayload)(object)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).ReceiveEvent((BinarySessionReader)(object)WinRTBridge.GCHandledObjects.GCHandleToObject((*args)));
+			((ReportPayload)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).LoadFrom((BinarySessionReader)WinRTBridge.GCHandledObjects.GCHandleToObject((*args)));
 			return -1L;
 		}
 		public static unsafe long ExportGetApiKey(long instance, long* args)
 		{
-			return WinRTBridge.GCHandledObjects.ObjectToGCHandle((object)((ReportPayload)(object)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).APIKey);
+			return WinRTBridge.GCHandledObjects.ObjectToGCHandle(((ReportPayload)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).APIKey);
 		}
 		public static unsafe long ExportGetAppVersion(long instance, long* args)
 		{
-			return WinRTBridge.GCHandledObjects.ObjectToGCHandle((object)((ReportPayload)(object)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).AppVersion);
+			return WinRTBridge.GCHandledObjects.ObjectToGCHandle(((ReportPayload)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).AppVersion);
 		}
 		public static unsafe long ExportGetFlurryId(long instance, long* args)
 		{
-			return WinRTBridge.GCHandledObjects.ObjectToGCHandle((object)((ReportPayload)(object)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).FlurryID);
+			return WinRTBridge.GCHandledObjects.ObjectToGCHandle(((ReportPayload)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).FlurryID);
 		}
 		/// <summary>
 		/// Value-type results such as DateTime are boxed before a handle is made.
 		/// </summary>
 		public static unsafe long ExportGetInitialTimeStamp(long instance, long* args)
 		{
-			return WinRTBridge.GCHandledObjects.ObjectToGCHandle((object)((ReportPayload)(object)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).InitialTimeStamp);
+			return WinRTBridge.GCHandledObjects.ObjectToGCHandle(((ReportPayload)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).InitialTimeStamp);
 		}
 		public static unsafe long ExportGetProperties(long instance, long* args)
 		{
-			return WinRTBridge.GCHandledObjects.ObjectToGCHandle((object)((ReportPayload)(object)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).Properties);
+			return WinRTBridge.GCHandledObjects.ObjectToGCHandle(((ReportPayload)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).Properties);
 		}
 		public static unsafe long ExportGetSessions(long instance, long* args)
 		{
-			return WinRTBridge.GCHandledObjects.ObjectToGCHandle((object)((ReportPayload)(object)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).Sessions);
+			return WinRTBridge.GCHandledObjects.ObjectToGCHandle(((ReportPayload)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).Sessions);
 		}
 		public static unsafe long ExportGetSessionTimeStamp(long instance, long* args)
 		{
-			return WinRTBridge.GCHandledObjects.ObjectToGCHandle((object)((ReportPayload)(object)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).SessionTimeStamp);
+			return WinRTBridge.GCHandledObjects.ObjectToGCHandle(((ReportPayload)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).SessionTimeStamp);
 		}
 		public static unsafe long ExportGetTimeStamp(long instance, long* args)
 		{
-			return WinRTBridge.GCHandledObjects.ObjectToGCHandle((object)((ReportPayload)(object)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).TimeStamp);
+			return WinRTBridge.GCHandledObjects.ObjectToGCHandle(((ReportPayload)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).TimeStamp);
 		}
 		/// <summary>
 		/// args[0] points to a null-terminated UTF-16 string, which is copied into a managed
@@ -373,17 +373,17 @@ namespace Analytics
 		/// </summary>
 		public static unsafe long ExportSetApiKey(long instance, long* args)
 		{
-			((ReportPayload)(object)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).APIKey = System.Runtime.InteropServices.Marshal.PtrToStringUni(*(System.IntPtr*)(args));
+			((ReportPayload)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).APIKey = System.Runtime.InteropServices.Marshal.PtrToStringUni(*(System.IntPtr*)(args));
 			return -1L;
 		}
 		public static unsafe long ExportSetAppVersion(long instance, long* args)
 		{
-			((ReportPayload)(object)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).AppVersion = System.Runtime.InteropServices.Marshal.PtrToStringUni(*(System.IntPtr*)(args));
+			((ReportPayload)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).AppVersion = System.Runtime.InteropServices.Marshal.PtrToStringUni(*(System.IntPtr*)(args));
 			return -1L;
 		}
 		public static unsafe long ExportSetFlurryId(long instance, long* args)
 		{
-			((ReportPayload)(object)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).FlurryID = System.Runtime.InteropServices.Marshal.PtrToStringUni(*(System.IntPtr*)(args));
+			((ReportPayload)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).FlurryID = System.Runtime.InteropServices.Marshal.PtrToStringUni(*(System.IntPtr*)(args));
 			return -1L;
 		}
 		/// <summary>
@@ -391,7 +391,7 @@ namespace Analytics
 		/// </summary>
 		public static unsafe long ExportSetInitialTimeStamp(long instance, long* args)
 		{
-			((ReportPayload)(object)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).InitialTimeStamp = *(System.DateTime*)(*(System.IntPtr*)(args));
+			((ReportPayload)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).InitialTimeStamp = *(System.DateTime*)(*(System.IntPtr*)(args));
 			return -1L;
 		}
 		/// <summary>
@@ -400,22 +400,22 @@ namespace Analytics
 		/// </summary>
 		public static unsafe long ExportSetProperties(long instance, long* args)
 		{
-			((ReportPayload)(object)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).Properties = (System.Collections.Generic.List<NameValuePair>)WinRTBridge.GCHandledObjects.GCHandleToObject((*args));
+			((ReportPayload)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).Properties = (System.Collections.Generic.List<NameValuePair>)WinRTBridge.GCHandledObjects.GCHandleToObject((*args));
 			return -1L;
 		}
 		public static unsafe long ExportSetSessions(long instance, long* args)
 		{
-			((ReportPayload)(object)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).Sessions = (System.Collections.Generic.List<Session>)WinRTBridge.GCHandledObjects.GCHandleToObject((*args));
+			((ReportPayload)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).Sessions = (System.Collections.Generic.List<Session>)WinRTBridge.GCHandledObjects.GCHandleToObject((*args));
 			return -1L;
 		}
 		public static unsafe long ExportSetSessionTimeStamp(long instance, long* args)
 		{
-			((ReportPayload)(object)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).SessionTimeStamp = *(System.DateTime*)(*(System.IntPtr*)(args));
+			((ReportPayload)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).SessionTimeStamp = *(System.DateTime*)(*(System.IntPtr*)(args));
 			return -1L;
 		}
 		public static unsafe long ExportSetTimeStamp(long instance, long* args)
 		{
-			((ReportPayload)(object)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).TimeStamp = *(System.DateTime*)(*(System.IntPtr*)(args));
+			((ReportPayload)WinRTBridge.GCHandledObjects.GCHandleToObject(instance)).TimeStamp = *(System.DateTime*)(*(System.IntPtr*)(args));
 			return -1L;
 		}
 	}

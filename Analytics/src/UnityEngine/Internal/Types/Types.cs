@@ -10,84 +10,84 @@ namespace UnityEngine.Internal.Types
     /// CreateInstance returns a new object and nothing is cached. Every constructor here gets
     /// UIntPtr.Zero as its only argument.
     /// </summary>
-    public sealed class ProxyFactory01 : UnityTypeFactoryBase
+    public sealed class NetworkStatusFactory : UnityTypeFactoryBase
     {
         public override object CreateInstance()
         {
             return new NetworkStatus(UIntPtr.Zero);
         }
     }
-    public sealed class ProxyFactory02 : UnityTypeFactoryBase
+    public sealed class SessionManagerFactory : UnityTypeFactoryBase
     {
         public override object CreateInstance()
         {
             return new SessionManager(UIntPtr.Zero);
         }
     }
-    public sealed class ProxyFactory03 : UnityTypeFactoryBase
+    public sealed class SessionTrackerFactory : UnityTypeFactoryBase
     {
         public override object CreateInstance()
         {
             return new SessionTracker(UIntPtr.Zero);
         }
     }
-    public sealed class ProxyFactory04 : UnityTypeFactoryBase
+    public sealed class LoggerFactory : UnityTypeFactoryBase
     {
         public override object CreateInstance()
         {
             return new Logger(UIntPtr.Zero);
         }
     }
-    public sealed class ProxyFactory05 : UnityTypeFactoryBase
+    public sealed class EventCountFactory : UnityTypeFactoryBase
     {
         public override object CreateInstance()
         {
             return new EventCount(UIntPtr.Zero);
         }
     }
-    public sealed class ProxyFactory06 : UnityTypeFactoryBase
+    public sealed class ReportPayloadFactory : UnityTypeFactoryBase
     {
         public override object CreateInstance()
         {
             return new ReportPayload(UIntPtr.Zero);
         }
     }
-    public sealed class ProxyFactory07 : UnityTypeFactoryBase
+    public sealed class ErrorRecordFactory : UnityTypeFactoryBase
     {
         public override object CreateInstance()
         {
             return new ErrorRecord(UIntPtr.Zero);
         }
     }
-    public sealed class ProxyFactory08 : UnityTypeFactoryBase
+    public sealed class SessionFactory : UnityTypeFactoryBase
     {
         public override object CreateInstance()
         {
             return new Session(UIntPtr.Zero);
         }
     }
-    public sealed class ProxyFactory09 : UnityTypeFactoryBase
+    public sealed class StringTableFactory : UnityTypeFactoryBase
     {
         public override object CreateInstance()
         {
             return new StringTable(UIntPtr.Zero);
         }
     }
-    public sealed class ProxyFactory10 : UnityTypeFactoryBase
+    public sealed class ITimedRecordFactory : UnityTypeFactoryBase
     {
         public override object CreateInstance()
         {
             return new ITimedRecord(UIntPtr.Zero);
         }
     }
-    public sealed class ProxyFactory11 : UnityTypeFactoryBase
+    public sealed class AppInfoFactory : UnityTypeFactoryBase
     {
         public override object CreateInstance()
         {
             return new AppInfo(UIntPtr.Zero);
         }
     }
-    public sealed class ProxyFactory12 : UnityTypeFactoryBase
+    public sealed class GeoPositionFactory : UnityTypeFactoryBase
     {
         public override object CreateInstance()
         {
@@ -101,14 +101,14 @@ namespace UnityEngine.Internal.Types
             return null;
         }
     }
-    public sealed class ProxyFactory14 : UnityTypeFactoryBase
+    public sealed class SettingsStoreFactory : UnityTypeFactoryBase
     {
         public override object CreateInstance()
         {
             return new SettingsStore(UIntPtr.Zero);
         }
     }
-    public sealed class ProxyFactory15 : UnityTypeFactoryBase
+    public sealed class EventParameterFactory : UnityTypeFactoryBase
     {
         public override object CreateInstance()
         {
@@ -118,7 +118,7 @@ namespace UnityEngine.Internal.Types
     public sealed class ProxyFactory16 : UnityTypeFactoryBase
     {
         /// <summary>
-        /// Passes the writer to the listener's ReceiveResponse. Both parameters carry handles, not
+        /// Passes the writer to the listener's WriteTo. Both parameters carry handles, not
         /// objects. instance refers to the listener, and args must point to at least one long, of
         /// which only the first is read, as the writer's handle. The memory behind args has to stay
         /// valid for the whole call.
@@ -130,13 +130,13 @@ namespace UnityEngine.Internal.Types
             // exception thrown by the listener, so all of them reach the caller.
             var listener = (ISessionListener)GCHandledObjects.GCHandleToObject(instance);
             var writer = (IDataWriter)GCHandledObjects.GCHandleToObject(*args);
-            listener.ReceiveResponse(writer);
+            listener.WriteTo(writer);
             // The result is -1 whatever the listener does.
             return -1;
         }
         /// <summary>
         /// Same layout as InvokeFirst. instance is the listener's handle, and the first element of
-        /// args is the handle of the session reader passed to ReceiveEvent.
+        /// args is the handle of the session reader passed to LoadFrom.
         /// </summary>
         public static unsafe long InvokeSecond(long instance, long* args)
         {
@@ -144,53 +144,53 @@ namespace UnityEngine.Internal.Types
             // Throws InvalidCastException if the first argument is not a BinarySessionReader,
             // before the listener is called.
             var reader = (BinarySessionReader)GCHandledObjects.GCHandleToObject(*args);
-            listener.ReceiveEvent(reader);
+            listener.LoadFrom(reader);
             return -1;
         }
     }
-    public sealed class ProxyFactory17 : UnityTypeFactoryBase
+    public sealed class BinarySessionReaderFactory : UnityTypeFactoryBase
     {
         public override object CreateInstance()
         {
             return new BinarySessionReader(UIntPtr.Zero);
         }
     }
-    public sealed class ProxyFactory18 : UnityTypeFactoryBase
+    public sealed class ExtendedPropertyAccessFactory : UnityTypeFactoryBase
     {
         public override object CreateInstance()
         {
             return new ExtendedPropertyAccess(UIntPtr.Zero);
         }
     }
-    public sealed class ProxyFactory19 : UnityTypeFactoryBase
+    public sealed class NameValuePairFactory : UnityTypeFactoryBase
     {
         public override object CreateInstance()
         {
             return new NameValuePair(UIntPtr.Zero);
         }
     }
-    public sealed class ProxyFactory20 : UnityTypeFactoryBase
+    public sealed class IDataWriterFactory : UnityTypeFactoryBase
     {
         public override object CreateInstance()
         {
             return new IDataWriter(UIntPtr.Zero);
         }
     }
-    public sealed class ProxyFactory21 : UnityTypeFactoryBase
+    public sealed class ReportUploaderFactory : UnityTypeFactoryBase
     {
         public override object CreateInstance()
         {
             return new ReportUploader(UIntPtr.Zero);
         }
     }
-    public sealed class ProxyFactory22 : UnityTypeFactoryBase
+    public sealed class HttpUploaderFactory : UnityTypeFactoryBase
     {
         public override object CreateInstance()
         {
             return new HttpUploader(UIntPtr.Zero);
         }
     }
-    public sealed class ProxyFactory23 : UnityTypeFactoryBase
+    public sealed class IsolatedStorageHelperFactory : UnityTypeFactoryBase
     {
         public override object CreateInstance()
         {
@@ -207,7 +207,7 @@ namespace UnityEngine.Internal.Types
             return null;
         }
     }
-    public sealed class ProxyFactory25 : UnityTypeFactoryBase
+    public sealed class SessionSettingsFactory : UnityTypeFactoryBase
     {
         public override object CreateInstance()
         {

@@ -25,13 +25,13 @@ namespace Analytics
 
         public string ExceptionName { get; set; }
 
-        public void ReceiveEvent(BinarySessionReader reader)
+        public void LoadFrom(BinarySessionReader reader)
         {
             this.Message = reader.ReadString();
             this.ExceptionName = reader.ReadString();
         }
 
-        public void ReceiveResponse(IDataWriter writer)
+        public void WriteTo(IDataWriter writer)
         {
             writer.Write(this.Message);
             writer.Write(this.ExceptionName);

@@ -35,14 +35,14 @@ namespace Analytics
 				this.value = value;
 			}
 		}
-		public void ReceiveEvent(BinarySessionReader reader)
+		public void LoadFrom(BinarySessionReader reader)
 		{
-			// Name is read before Value, matching the write order in ReceiveResponse; swapping
+			// Name is read before Value, matching the write order in WriteTo; swapping
 			// either side alone swaps the two strings.
 			this.Name = reader.ReadString();
 			this.Value = reader.ReadString();
 		}
-		public void ReceiveResponse(IDataWriter writer)
+		public void WriteTo(IDataWriter writer)
 		{
 			writer.Write(this.Name);
 			writer.Write(this.Value);
@@ -55,12 +55,12 @@ namespace Analytics
 		}
 		public static unsafe long SerializeNative(long instance, long* args)
 		{
-			((NameValuePair)(GCHandledObjects.GCHandleToObject(instance))).ReceiveResponse((IDataWriter)(GCHandledObjects.GCHandleToObject(*args)));
+			((NameValuePair)(GCHandledObjects.GCHandleToObject(instance))).WriteTo((IDataWriter)(GCHandledObjects.GCHandleToObject(*args)));
 			return -1;
 		}
 		public static unsafe long DeserializeNative(long instance, long* args)
 		{
-			((NameValuePair)(GCHandledObjects.GCHandleToObject(instance))).ReceiveEvent((BinarySessionReader)(GCHandledObjects.GCHandleToObject(*args)));
+			((NameValuePair)(GCHandledObjects.GCHandleToObject(instance))).LoadFrom((BinarySessionReader)(GCHandledObjects.GCHandleToObject(*args)));
 			return -1;
 		}
 		public static unsafe long GetNameNative(long instance, long* args)

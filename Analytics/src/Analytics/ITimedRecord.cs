@@ -33,12 +33,8 @@ namespace Analytics
             Name = name;
             Timed = timed;
 
-            List<EventParameter> list = (tags);
-            if (tags == null)
-            {
-                list = new List<EventParameter>();
-            }
-            Tags = list;
+            // The Tags setter turns a null list into an empty one.
+            Tags = tags;
         }
 
         public DateTime SessionStartTime
@@ -95,9 +91,9 @@ namespace Analytics
             }
         }
 
-        public void ReceiveEvent(BinarySessionReader reader)
+        public void LoadFrom(BinarySessionReader reader)
         {
-            // The read order must match ReceiveResponse exactly: name, tags, start offset, then
+            // The read order must match WriteTo exactly: name, tags, start offset, then
             // duration.
             Name = reader.ReadString();
             Tags = reader.ReadRecordList<EventParameter>();
@@ -113,19 +109,15 @@ namespace Analytics
             this.EndTime = this.StartTime.ToUniversalTime().Add(TimeSpan.FromMilliseconds(reader.ReadInt64())).ToLocalTime();
         }
 
-        public void ReceiveResponse(IDataWriter writer)
+        public void WriteTo(IDataWriter writer)
         {
             writer.Write(Name);
             writer.WriteList<EventParameter>(Tags);
 
-            IDataWriter offsetWriter = writer;
-            DateTime start = this.StartTime;
-            DateTime startUtc = start.ToUniversalTime();
-            DateTime sessionStart = this.SessionStartTime;
             // Both sides are converted to UTC before subtracting, so a local-time offset change
             // between the two values does not skew the offset.
-            TimeSpan offset = startUtc.Subtract(sessionStart.ToUniversalTime());
-            offsetWriter.Write((long)offset.TotalMilliseconds);
+            TimeSpan offset = this.StartTime.ToUniversalTime().Subtract(this.SessionStartTime.ToUniversalTime());
+            writer.Write((long)offset.TotalMilliseconds);
 
             // Example: a start of 10:00:01 and an end of 10:00:03.25 write 2250; an unfinished timed
             // event writes 0.
@@ -137,8 +129,8 @@ namespace Analytics
         /// Each bridge stub resolves the instance and argument handles back to objects. Stubs with
         /// no result return -1.
         /// </summary>
-        public unsafe static long ProxyWriteTo (long instance, long* args) { ((global::Analytics.ITimedRecord)global::WinRTBridge.GCHandledObjects.GCHandleToObject (instance)).ReceiveResponse ((global::Analytics.IDataWriter)global::WinRTBridge.GCHandledObjects.GCHandleToObject (*args)); return -1; }
-        public unsafe static long ProxyLoadFrom (long instance, long* args) { ((global::Analytics.ITimedRecord)global::WinRTBridge.GCHandledObjects.GCHandleToObject (instance)).ReceiveEvent ((global::Analytics.BinarySessionReader)global::WinRTBridge.GCHandledObjects.GCHandleToObject (*args)); return -1; }
+        public unsafe static long ProxyWriteTo (long instance, long* args) { ((global::Analytics.ITimedRecord)global::WinRTBridge.GCHandledObjects.GCHandleToObject (instance)).WriteTo ((global::Analytics.IDataWriter)global::WinRTBridge.GCHandledObjects.GCHandleToObject (*args)); return -1; }
+        public unsafe static long ProxyLoadFrom (long instance, long* args) { ((global::Analytics.ITimedRecord)global::WinRTBridge.GCHandledObjects.GCHandleToObject (instance)).LoadFrom ((global::Analytics.BinarySessionReader)global::WinRTBridge.GCHandledObjects.GCHandleToObject (*args)); return -1; }
         public unsafe static long GetName (long instance, long* args) { return global::WinRTBridge.GCHandledObjects.ObjectToGCHandle (((global::Analytics.ITimedRecord)global::WinRTBridge.GCHandledObjects.GCHandleToObject (instance)).Name); }
         public unsafe static long GetTags (long instance, long* args) { return global::WinRTBridge.GCHandledObjects.ObjectToGCHandle (((global::Analytics.ITimedRecord)global::WinRTBridge.GCHandledObjects.GCHandleToObject (instance)).Tags); }
         public unsafe static long GetEndTime (long instance, long* args) { return global::WinRTBridge.GCHandledObjects.ObjectToGCHandle (((global::Analytics.ITimedRecord)global::WinRTBridge.GCHandledObjects.GCHandleToObject (instance)).EndTime); }

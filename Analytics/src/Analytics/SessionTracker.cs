@@ -72,17 +72,17 @@ namespace Analytics
                 Session.SessionPrefix);
 
             // With no stored files this returns null instead of indexing an empty array.
-            if (System.Linq.Enumerable.Count(files) > 0)
+            if (files.Length > 0)
             {
                 Logger.Log(
                     StringTable.Get(3693) +
-                    files[System.Linq.Enumerable.Count(files) - 1]);
+                    files[files.Length - 1]);
                 // The last entry in the listing is taken as the latest, so this depends on the
                 // order in which the helper lists files.
                 return IsolatedStorageHelper.LoadObject<
                     Session>(
                         StringTable.Get(3680),
-                        files[System.Linq.Enumerable.Count(files) - 1]);
+                        files[files.Length - 1]);
             }
 
             return null;
@@ -111,7 +111,7 @@ namespace Analytics
         /// Removes the stored session file with the given name
         /// </summary>
         /// <param name="name"></param>
-        public static void AddName(string name)
+        public static void RemoveSession(string name)
         {
             Logger.Log(
                 StringTable.Get(3708) + name);

@@ -295,51 +295,51 @@ namespace Analytics
         /// <summary>
         /// create the session from a reader ... used after reading from storage
         /// </summary>
-        /// <param name="storageSession">the reader to load from</param>
-        public void ReceiveEvent(BinarySessionReader storageSession)
+        /// <param name="reader">the reader to load from</param>
+        public void LoadFrom(BinarySessionReader reader)
         {
             Logger.Log("LoadFromSession");
 
-            // Consumes the format version written first by ReceiveResponse so that every later
+            // Consumes the format version written first by WriteTo so that every later
             // read stays aligned; the value itself is discarded.
-            storageSession.ReadUInt16();
+            reader.ReadUInt16();
 
-            this.AppVersion = storageSession.ReadString();
-            this.StartTime = storageSession.ReadTimestamp();
+            this.AppVersion = reader.ReadString();
+            this.StartTime = reader.ReadTimestamp();
             // The stored value is a millisecond offset from the start rather than an absolute end
             // time. For example, 90000 gives an EndTime 90 seconds after StartTime.
-            this.EndTime = this.StartTime.Add(TimeSpan.FromMilliseconds(storageSession.ReadInt64()));
-            this.PauseTime = storageSession.ReadInt64();
-            this.Locale = storageSession.ReadString();
-            this.TimeZone = storageSession.ReadString();
+            this.EndTime = this.StartTime.Add(TimeSpan.FromMilliseconds(reader.ReadInt64()));
+            this.PauseTime = reader.ReadInt64();
+            this.Locale = reader.ReadString();
+            this.TimeZone = reader.ReadString();
             // Network status is stored as a single signed byte, so its values must fit in the
             // sbyte range.
-            this.NetworkStatus = (ResponseCode)storageSession.ReadSignedByte();
-            this.UserId = storageSession.ReadString();
-            this.Location = storageSession.ReadRecord<GeoPosition>();
-            this.PageViewCount = storageSession.ReadInt32();
-            this.Jailbroken = storageSession.ReadSignedByte();
-            this.Cracked = storageSession.ReadSignedByte();
-            // Gender is stored as a single signed byte, matching the write in ReceiveResponse.
-            this.UserGender = (Gender)Convert.ToInt16(storageSession.ReadSignedByte());
-            if (storageSession.ReadBool())
+            this.NetworkStatus = (ResponseCode)reader.ReadSignedByte();
+            this.UserId = reader.ReadString();
+            this.Location = reader.ReadRecord<GeoPosition>();
+            this.PageViewCount = reader.ReadInt32();
+            this.Jailbroken = reader.ReadSignedByte();
+            this.Cracked = reader.ReadSignedByte();
+            // Gender is stored as a single signed byte, matching the write in WriteTo.
+            this.UserGender = (Gender)reader.ReadSignedByte();
+            if (reader.ReadBool())
             {
-                this.UserBirthdate = storageSession.ReadTimestamp();
+                this.UserBirthdate = reader.ReadTimestamp();
             } 
 
             // The summaries are read only to advance past the block written at the matching step
             // on save; they are rebuilt from EventLogs whenever the session is saved again.
-            List<EventCount> readOnlyEvent = storageSession.ReadRecordList<EventCount>();
-            this.EventLogs = storageSession.ReadRecordListSince<ITimedRecord>(this.StartTime);
-            this.EventLogComplete = storageSession.ReadBool();
+            reader.ReadRecordList<EventCount>();
+            this.EventLogs = reader.ReadRecordListSince<ITimedRecord>(this.StartTime);
+            this.EventLogComplete = reader.ReadBool();
 
-            this.NumErrors = storageSession.ReadInt32();
+            this.NumErrors = reader.ReadInt32();
 
-            this.ErrorLogs = storageSession.ReadRecordList<ErrorRecord>();
+            this.ErrorLogs = reader.ReadRecordList<ErrorRecord>();
 
-            // Consumes the Reserved field written last by ReceiveResponse, so a session that
+            // Consumes the Reserved field written last by WriteTo, so a session that
             // follows in the same stream starts at the right offset.
-            storageSession.ReadUInt16();
+            reader.ReadUInt16();
 
             Logger.Log("Session loaded");
         }
@@ -347,45 +347,45 @@ namespace Analytics
         /// <summary>
         /// Writes the session to the provided writer
         /// </summary>
-        /// <param name="settings"> Writer to which we write our values </param>
-        public void ReceiveResponse(IDataWriter settings)
+        /// <param name="writer"> Writer to which we write our values </param>
+        public void WriteTo(IDataWriter writer)
         {
             Logger.Log("SaveToSettings");
 
-            settings.Write(FormatVersion);
-            settings.Write(AppVersion);
-            settings.WriteDateTime(StartTime);
+            writer.Write(FormatVersion);
+            writer.Write(AppVersion);
+            writer.WriteDateTime(StartTime);
             // The end time is saved as elapsed milliseconds taken between UTC conversions, so the
-            // field order here must match the reads in ReceiveEvent one for one.
-            settings.Write((long)EndTime.ToUniversalTime().Subtract(StartTime.ToUniversalTime()).TotalMilliseconds);
-            settings.Write(PauseTime);
-            settings.Write(Locale);
-            settings.Write(TimeZone);
-            settings.Write((sbyte)NetworkStatus);
-            settings.Write(UserId);
-            settings.Accept<GeoPosition>(Location);
-            settings.Write(PageViewCount);
-            settings.Write(Jailbroken);
-            settings.Write(Cracked);
+            // field order here must match the reads in LoadFrom one for one.
+            writer.Write((long)EndTime.ToUniversalTime().Subtract(StartTime.ToUniversalTime()).TotalMilliseconds);
+            writer.Write(PauseTime);
+            writer.Write(Locale);
+            writer.Write(TimeZone);
+            writer.Write((sbyte)NetworkStatus);
+            writer.Write(UserId);
+            writer.WriteRecord<GeoPosition>(Location);
+            writer.Write(PageViewCount);
+            writer.Write(Jailbroken);
+            writer.Write(Cracked);
 
-            settings.Write((sbyte)UserGender);
+            writer.Write((sbyte)UserGender);
             // A flag precedes the birthdate so the reader knows whether a timestamp follows;
             // DateTime.MinValue, the default when SetUserAge was never called, means no birthdate.
-            settings.Write(UserBirthdate != DateTime.MinValue);
+            writer.Write(UserBirthdate != DateTime.MinValue);
             if (UserBirthdate != DateTime.MinValue)
             {
-                settings.WriteDateTime(UserBirthdate);
+                writer.WriteDateTime(UserBirthdate);
             }
 
-            settings.WriteList<EventCount>(GetEventSummaries());
-            settings.WriteList<ITimedRecord>(EventLogs);
-            settings.Write(EventLogComplete);
-            settings.Write(NumErrors);
-            settings.WriteList<ErrorRecord>(ErrorLogs);
+            writer.WriteList<EventCount>(GetEventSummaries());
+            writer.WriteList<ITimedRecord>(EventLogs);
+            writer.Write(EventLogComplete);
+            writer.Write(NumErrors);
+            writer.WriteList<ErrorRecord>(ErrorLogs);
 
-            settings.Write(Reserved);
+            writer.Write(Reserved);
             
-            Logger.Log("Session Saved to settings.");
+            Logger.Log("Session Saved to writer.");
         }
  
         /// <summary>
@@ -398,7 +398,6 @@ namespace Analytics
             string localTimeZoneString = "";
             if (TimeZoneInfo.Local != null)
             {
-                TimeSpan baseUtcOffset = TimeZoneInfo.Local.BaseUtcOffset;
                 // Truncation drops fractional hours, so +5:30 becomes "GMT+5" and -3:30 becomes
                 // "GMT-3". BaseUtcOffset excludes daylight saving, so one hour is added when it is
                 // in effect now.

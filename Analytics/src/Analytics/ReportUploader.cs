@@ -48,7 +48,7 @@ using WinRTBridge;
         public void ResetEndpoint()
         {
             // Resetting always restores the fixed default collection URL.
-            this.endpointUrl = "https://data.collector.example/aar.do";
+            this.endpointUrl = DefaultEndpoint;
             Logger.Log("Set URL to " + this.endpointUrl);
         }
         
@@ -128,7 +128,7 @@ using WinRTBridge;
                         var ms = new MemoryStream();
                         // This serializes the whole report into memory so its byte length can be
                         // logged and the array posted in one request.
-                        payload.ReceiveResponse(new IDataWriter(ms));
+                        payload.WriteTo(new IDataWriter(ms));
 
                         Logger.Log("Posting to " + this.endpointUrl + " with " + ms.Length + " data. Files: " + (this.reportedSessionNames == null ? "" : string.Join(",", this.reportedSessionNames.ToArray())));
                         // The timestamp is set before the request is sent. Upload calls that
@@ -183,7 +183,7 @@ using WinRTBridge;
                 this.lastPostTime = System.DateTime.MinValue;
                 Logger.Log(response == null ? "Response is null" : "Response is " + response.StatusCode);
 
-                // Sessions are recorded via SessionTracker.AddName only on HTTP 200. Any other
+                // Sessions are removed via SessionTracker.RemoveSession only on HTTP 200. Any other
                 // outcome leaves them pending, so they are sent again in a later report.
                 if (response != null &&
                     response.StatusCode == HttpStatusCode.OK &&
@@ -193,7 +193,7 @@ using WinRTBridge;
 
                     foreach (var name in this.reportedSessionNames)
                     {
-                        SessionTracker.AddName(name);
+                        SessionTracker.RemoveSession(name);
                     }
                 }
             }

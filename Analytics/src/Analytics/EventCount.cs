@@ -19,13 +19,13 @@ namespace Analytics
 
         public int Count { get; set; }
 
-        public void ReceiveEvent(BinarySessionReader reader)
+        public void LoadFrom(BinarySessionReader reader)
         {
             this.Name = reader.ReadString();
             this.Count = reader.ReadInt32();
         }
 
-        public void ReceiveResponse(IDataWriter writer)
+        public void WriteTo(IDataWriter writer)
         {
             writer.Write(this.Name);
             writer.Write(this.Count);

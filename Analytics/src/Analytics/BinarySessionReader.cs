@@ -21,8 +21,7 @@ namespace Analytics
         public sbyte ReadSignedByte()
         {
             var val = _reader.ReadSByte();
-            var level = default(Logger.LogLevel);
-            Logger.Log(level, (int)val + StringTable.Get(2480) + val.GetType() + StringTable.Get(2483));
+            Logger.Log(Logger.LogLevel.Verbose, (int)val + StringTable.Get(2480) + val.GetType() + StringTable.Get(2483));
             return val;
         }
 
@@ -30,8 +29,7 @@ namespace Analytics
         {
             // Exactly one byte is consumed; any nonzero byte reads as true.
             var val = BitConverter.ToBoolean(_reader.ReadBytes(1), 0);
-            var level = default(Logger.LogLevel);
-            Logger.Log(level, val + StringTable.Get(2480) + val.GetType() + StringTable.Get(2483));
+            Logger.Log(Logger.LogLevel.Verbose, val + StringTable.Get(2480) + val.GetType() + StringTable.Get(2483));
             return val;
         }
 
@@ -40,40 +38,35 @@ namespace Analytics
             // ReadBytes returns a fresh array, so reversing it in place touches nothing else.
             // Example: bytes 0x01 0x02 give 258 on any host.
             var val = BitConverter.ToUInt16(EndianSwap(_reader.ReadBytes(2), BitConverter.IsLittleEndian), 0);
-            var level = default(Logger.LogLevel);
-            Logger.Log(level, val + StringTable.Get(2480) + val.GetType() + StringTable.Get(2483));
+            Logger.Log(Logger.LogLevel.Verbose, val + StringTable.Get(2480) + val.GetType() + StringTable.Get(2483));
             return val;
         }
 
         public int ReadInt32()
         {
             var val = BitConverter.ToInt32(EndianSwap(_reader.ReadBytes(4), BitConverter.IsLittleEndian), 0);
-            var level = default(Logger.LogLevel);
-            Logger.Log(level, val + StringTable.Get(2480) + val.GetType() + StringTable.Get(2483));
+            Logger.Log(Logger.LogLevel.Verbose, val + StringTable.Get(2480) + val.GetType() + StringTable.Get(2483));
             return val;
         }
 
         public float ReadFloat()
         {
             var val = BitConverter.ToSingle(EndianSwap(_reader.ReadBytes(4), BitConverter.IsLittleEndian), 0);
-            var level = default(Logger.LogLevel);
-            Logger.Log(level, val + StringTable.Get(2480) + val.GetType() + StringTable.Get(2483));
+            Logger.Log(Logger.LogLevel.Verbose, val + StringTable.Get(2480) + val.GetType() + StringTable.Get(2483));
             return val;
         }
 
         public long ReadInt64()
         {
             var val = BitConverter.ToInt64(EndianSwap(_reader.ReadBytes(8), BitConverter.IsLittleEndian), 0);
-            var level = default(Logger.LogLevel);
-            Logger.Log(level, val + StringTable.Get(2480) + val.GetType() + StringTable.Get(2483));
+            Logger.Log(Logger.LogLevel.Verbose, val + StringTable.Get(2480) + val.GetType() + StringTable.Get(2483));
             return val;
         }
 
         public double ReadDouble()
         {
             var val = BitConverter.ToDouble(EndianSwap(_reader.ReadBytes(8), BitConverter.IsLittleEndian), 0);
-            var level = default(Logger.LogLevel);
-            Logger.Log(level, val + StringTable.Get(2480) + val.GetType() + StringTable.Get(2483));
+            Logger.Log(Logger.LogLevel.Verbose, val + StringTable.Get(2480) + val.GetType() + StringTable.Get(2483));
             return val;
         }
 
@@ -119,7 +112,7 @@ namespace Analytics
                 // The record reads its own fields from this reader, so the order of its reads must
                 // match the stored layout.
                 T obj = Activator.CreateInstance<T>();
-                obj.ReceiveEvent(this);
+                obj.LoadFrom(this);
                 return obj;
             }
             return default(T);
@@ -136,14 +129,14 @@ namespace Analytics
             for (var i = 0; i < count; i++)
             {
                 T obj = Activator.CreateInstance<T>();
-                obj.ReceiveEvent(this);
+                obj.LoadFrom(this);
                 list.Add(obj);
             }
 
             return list;
         }
 
-        public List<T> ReadRecordListSince<T>(DateTime valueAvailability) where T : ITimedRecord
+        public List<T> ReadRecordListSince<T>(DateTime sessionStartTime) where T : ITimedRecord
         {
             var list = new List<T>();
             var count = ReadUInt16();
@@ -153,8 +146,8 @@ namespace Analytics
                 T obj = Activator.CreateInstance<T>();
                 // The start time is set before the record reads itself so that it is available
                 // while the record's fields are read.
-                obj.SessionStartTime = valueAvailability;
-                obj.ReceiveEvent(this);
+                obj.SessionStartTime = sessionStartTime;
+                obj.LoadFrom(this);
                 list.Add(obj);
             }
             return list;

@@ -43,62 +43,62 @@ namespace UnityEngine.Internal
                     }
                 case 1095:
                     {
-                        var obj = new UnityEngine.Internal.Types.ProxyFactory01();
+                        var obj = new UnityEngine.Internal.Types.NetworkStatusFactory();
 					    return GCHandle.ToIntPtr(GCHandle.Alloc(obj));
                     }
                 case 1096:
                     {
-                        var obj = new UnityEngine.Internal.Types.ProxyFactory02();
+                        var obj = new UnityEngine.Internal.Types.SessionManagerFactory();
 					    return GCHandle.ToIntPtr(GCHandle.Alloc(obj));
                     }
                 case 1097:
                     {
-                        var obj = new UnityEngine.Internal.Types.ProxyFactory03();
+                        var obj = new UnityEngine.Internal.Types.SessionTrackerFactory();
 					    return GCHandle.ToIntPtr(GCHandle.Alloc(obj));
                     }
                 case 1098:
                     {
-                        var obj = new UnityEngine.Internal.Types.ProxyFactory04();
+                        var obj = new UnityEngine.Internal.Types.LoggerFactory();
 					    return GCHandle.ToIntPtr(GCHandle.Alloc(obj));
                     }
                 case 1099:
                     {
-                        var obj = new UnityEngine.Internal.Types.ProxyFactory05();
+                        var obj = new UnityEngine.Internal.Types.EventCountFactory();
 					    return GCHandle.ToIntPtr(GCHandle.Alloc(obj));
                     }
                 case 1100:
                     {
-                        var obj = new UnityEngine.Internal.Types.ProxyFactory06();
+                        var obj = new UnityEngine.Internal.Types.ReportPayloadFactory();
 					    return GCHandle.ToIntPtr(GCHandle.Alloc(obj));
                     }
                 case 1101:
                     {
-                        var obj = new UnityEngine.Internal.Types.ProxyFactory07();
+                        var obj = new UnityEngine.Internal.Types.ErrorRecordFactory();
 					    return GCHandle.ToIntPtr(GCHandle.Alloc(obj));
                     }
                 case 1102:
                     {
-                        var obj = new UnityEngine.Internal.Types.ProxyFactory08();
+                        var obj = new UnityEngine.Internal.Types.SessionFactory();
 					    return GCHandle.ToIntPtr(GCHandle.Alloc(obj));
                     }
                 case 1103:
                     {
-                        var obj = new UnityEngine.Internal.Types.ProxyFactory09();
+                        var obj = new UnityEngine.Internal.Types.StringTableFactory();
 					    return GCHandle.ToIntPtr(GCHandle.Alloc(obj));
                     }
                 case 1104:
                     {
-                        var obj = new UnityEngine.Internal.Types.ProxyFactory10();
+                        var obj = new UnityEngine.Internal.Types.ITimedRecordFactory();
 					    return GCHandle.ToIntPtr(GCHandle.Alloc(obj));
                     }
                 case 1105:
                     {
-                        var obj = new UnityEngine.Internal.Types.ProxyFactory11();
+                        var obj = new UnityEngine.Internal.Types.AppInfoFactory();
 					    return GCHandle.ToIntPtr(GCHandle.Alloc(obj));
                     }
                 case 1106:
                     {
-                        var obj = new UnityEngine.Internal.Types.ProxyFactory12();
+                        var obj = new UnityEngine.Internal.Types.GeoPositionFactory();
 					    return GCHandle.ToIntPtr(GCHandle.Alloc(obj));
                     }
                 case 1107:
@@ -108,7 +108,7 @@ namespace UnityEngine.Internal
                     }
                 case 1108:
                     {
-                        var obj = new UnityEngine.Internal.Types.ProxyFactory14();
+                        var obj = new UnityEngine.Internal.Types.SettingsStoreFactory();
 					    return GCHandle.ToIntPtr(GCHandle.Alloc(obj));
                     }
                 case 1109:
@@ -118,7 +118,7 @@ namespace UnityEngine.Internal
                     }
                 case 1110:
                     {
-                        var obj = new UnityEngine.Internal.Types.ProxyFactory15();
+                        var obj = new UnityEngine.Internal.Types.EventParameterFactory();
 					    return GCHandle.ToIntPtr(GCHandle.Alloc(obj));
                     }
                 case 1111:
@@ -128,37 +128,37 @@ namespace UnityEngine.Internal
                     }
                 case 1112:
                     {
-                        var obj = new UnityEngine.Internal.Types.ProxyFactory17();
+                        var obj = new UnityEngine.Internal.Types.BinarySessionReaderFactory();
 					    return GCHandle.ToIntPtr(GCHandle.Alloc(obj));
                     }
                 case 1113:
                     {
-                        var obj = new UnityEngine.Internal.Types.ProxyFactory18();
+                        var obj = new UnityEngine.Internal.Types.ExtendedPropertyAccessFactory();
 					    return GCHandle.ToIntPtr(GCHandle.Alloc(obj));
                     }
                 case 1114:
                     {
-                        var obj = new UnityEngine.Internal.Types.ProxyFactory19();
+                        var obj = new UnityEngine.Internal.Types.NameValuePairFactory();
 					    return GCHandle.ToIntPtr(GCHandle.Alloc(obj));
                     }
                 case 1115:
                     {
-                        var obj = new UnityEngine.Internal.Types.ProxyFactory20();
+                        var obj = new UnityEngine.Internal.Types.IDataWriterFactory();
 					    return GCHandle.ToIntPtr(GCHandle.Alloc(obj));
                     }
                 case 1116:
                     {
-                        var obj = new UnityEngine.Internal.Types.ProxyFactory21();
+                        var obj = new UnityEngine.Internal.Types.ReportUploaderFactory();
 					    return GCHandle.ToIntPtr(GCHandle.Alloc(obj));
                     }
                 case 1117:
                     {
-                        var obj = new UnityEngine.Internal.Types.ProxyFactory22();
+                        var obj = new UnityEngine.Internal.Types.HttpUploaderFactory();
 					    return GCHandle.ToIntPtr(GCHandle.Alloc(obj));
                     }
                 case 1118:
                     {
-                        var obj = new UnityEngine.Internal.Types.ProxyFactory23();
+                        var obj = new UnityEngine.Internal.Types.IsolatedStorageHelperFactory();
 					    return GCHandle.ToIntPtr(GCHandle.Alloc(obj));
                     }
                 case 1119:
@@ -168,7 +168,7 @@ namespace UnityEngine.Internal
                     }
                 case 1120:
                     {
-                        var obj = new UnityEngine.Internal.Types.ProxyFactory25();
+                        var obj = new UnityEngine.Internal.Types.SessionSettingsFactory();
 					    return GCHandle.ToIntPtr(GCHandle.Alloc(obj));
                     }
                 case 1121:

@@ -2,14 +2,15 @@ namespace Analytics {
     using System;
     using System.IO;
     using System.Text;
+    using System.Collections.Generic;
     
     
     internal class IDataWriter {
         
-        private System.IO.BinaryWriter writer;
+        private BinaryWriter writer;
 
-        public IDataWriter(System.IO.Stream stream) {
-            this.writer = new System.IO.BinaryWriter(stream);
+        public IDataWriter(Stream stream) {
+            this.writer = new BinaryWriter(stream);
         }
 
         protected internal IDataWriter(nuint dummy) {
@@ -26,85 +27,76 @@ namespace Analytics {
         public void Write(bool value) {
             // GetBytes gives one byte for a bool, so the reversal has no effect and a single 0 or
             // 1 is written.
-            writer.Write(ReverseIfLittleEndian(System.BitConverter.GetBytes(value), System.BitConverter.IsLittleEndian));
+            writer.Write(ReverseIfLittleEndian(BitConverter.GetBytes(value), BitConverter.IsLittleEndian));
         }
 
         public void Write(ushort value) {
-            writer.Write(ReverseIfLittleEndian(System.BitConverter.GetBytes(value), System.BitConverter.IsLittleEndian));
+            writer.Write(ReverseIfLittleEndian(BitConverter.GetBytes(value), BitConverter.IsLittleEndian));
         }
 
         public void Write(int value) {
             // On little-endian hardware the bytes are reversed, so 1 is written as 00 00 00 01.
-            writer.Write(ReverseIfLittleEndian(System.BitConverter.GetBytes(value), System.BitConverter.IsLittleEndian));
+            writer.Write(ReverseIfLittleEndian(BitConverter.GetBytes(value), BitConverter.IsLittleEndian));
         }
 
         public void Write(float value) {
-            writer.Write(ReverseIfLittleEndian(System.BitConverter.GetBytes(value), System.BitConverter.IsLittleEndian));
+            writer.Write(ReverseIfLittleEndian(BitConverter.GetBytes(value), BitConverter.IsLittleEndian));
         }
 
         public void Write(long value) {
-            writer.Write(ReverseIfLittleEndian(System.BitConverter.GetBytes(value), System.BitConverter.IsLittleEndian));
+            writer.Write(ReverseIfLittleEndian(BitConverter.GetBytes(value), BitConverter.IsLittleEndian));
         }
 
         public void Write(double value) {
-            writer.Write(ReverseIfLittleEndian(System.BitConverter.GetBytes(value), System.BitConverter.IsLittleEndian));
+            writer.Write(ReverseIfLittleEndian(BitConverter.GetBytes(value), BitConverter.IsLittleEndian));
         }
 
         /// <summary>
         /// A null string is written as length 0, the same bytes as an empty string.
         /// </summary>
         public void Write(string value) {
-            System.Text.UTF8Encoding encoding = new System.Text.UTF8Encoding();
-            if ((value == null)) {
-                Write(((ushort)(0)));
+            UTF8Encoding encoding = new UTF8Encoding();
+            if (value == null) {
+                Write((ushort)0);
                 return;
             }
-            byte[] _b = encoding.GetBytes(value);
+            byte[] bytes = encoding.GetBytes(value);
             // The byte count, not the character count, goes first: "é" is two UTF-8 bytes, so it
             // writes 00 02 C3 A9.
-            Write(((ushort)(_b.Length)));
-            writer.Write(_b);
+            Write((ushort)bytes.Length);
+            writer.Write(bytes);
         }
 
         /// <summary>
         /// Local times are converted to UTC first, so the stored value does not depend on the
         /// device's time zone.
         /// </summary>
-        public void WriteDateTime(System.DateTime value) {
-            System.DateTime utcTime = value.ToUniversalTime();
-            System.DateTime epoch = new System.DateTime(1970, 1, 1);
-            System.TimeSpan epochTime = utcTime.Subtract(epoch);
+        public void WriteDateTime(DateTime value) {
+            DateTime utcTime = value.ToUniversalTime();
+            DateTime epoch = new DateTime(1970, 1, 1);
+            TimeSpan epochTime = utcTime.Subtract(epoch);
             // The cast drops fractional milliseconds. For example, 1970-01-01 00:00:01.0009 UTC
             // becomes 1000.
-            long javaTimeStamp = ((long)(epochTime.TotalMilliseconds));
+            long javaTimeStamp = (long)epochTime.TotalMilliseconds;
             Write(javaTimeStamp);
         }
 
         /// <summary>
         /// A presence flag comes before the record. A null listener writes only a single 0 byte.
         /// </summary>
-        public void Accept<TListener>(TListener value) where TListener : ISessionListener {
-            Write((value != null));
-            if ((value != null)) {
-                value.ReceiveResponse(this);
+        public void WriteRecord<TListener>(TListener value) where TListener : ISessionListener {
+            Write(value != null);
+            if (value != null) {
+                value.WriteTo(this);
             }
         }
 
-        public void WriteList<TListener>(System.Collections.Generic.List<TListener> value) where TListener : ISessionListener {
+        public void WriteList<TListener>(List<TListener> value) where TListener : ISessionListener {
             // The count is written as a ushort and the elements follow in list order, with no
             // per-element null flag.
-            Write(((ushort)(value.Count)));
-            System.Collections.Generic.List<TListener>.Enumerator enumerator = value.GetEnumerator();
-            try {
-                for (
-                ; enumerator.MoveNext(); 
-                ) {
-                    TListener el = enumerator.Current;
-                    el.ReceiveResponse(this);
-                }
-            }
-            finally {
-                ((System.IDisposable)(enumerator)).Dispose();
+            Write((ushort)value.Count);
+            foreach (TListener el in value) {
+                el.WriteTo(this);
             }
         }
 
@@ -114,7 +106,7 @@ namespace Analytics {
         /// </summary>
         private byte[] ReverseIfLittleEndian(byte[] data, bool isLittleEndian) {
             if (isLittleEndian) {
-                System.Array.Reverse(data);
+                Array.Reverse(data);
             }
             return data;
         }
@@ -124,22 +116,22 @@ namespace Analytics {
         /// an 8-byte slot at args.
         /// </summary>
         public static unsafe long WriteBoolFromAbi(long instance, long* args) {
-            ((global::Analytics.IDataWriter)(WinRTBridge.GCHandledObjects.GCHandleToObject(instance))).Write((*((sbyte*)(args + 0)) != 0));
+            ((global::Analytics.IDataWriter)(WinRTBridge.GCHandledObjects.GCHandleToObject(instance))).Write(*(sbyte*)args != 0);
             return -1;
         }
       
         public static unsafe long WriteDoubleFromAbi(long instance, long* args) {
-            ((global::Analytics.IDataWriter)(WinRTBridge.GCHandledObjects.GCHandleToObject(instance))).Write(((double)(*((double*)(args + 0)))));
+            ((global::Analytics.IDataWriter)(WinRTBridge.GCHandledObjects.GCHandleToObject(instance))).Write(*(double*)args);
             return -1;
         }
       
         public static unsafe long WriteIntFromAbi(long instance, long* args) {
-            ((global::Analytics.IDataWriter)(WinRTBridge.GCHandledObjects.GCHandleToObject(instance))).Write(((int)(*((int*)(args + 0)))));
+            ((global::Analytics.IDataWriter)(WinRTBridge.GCHandledObjects.GCHandleToObject(instance))).Write(*(int*)args);
             return -1;
         }
       
         public static unsafe long WriteFloatFromAbi(long instance, long* args) {
-            ((global::Analytics.IDataWriter)(WinRTBridge.GCHandledObjects.GCHandleToObject(instance))).Write(((float)(*((float*)(args + 0)))));
+            ((global::Analytics.IDataWriter)(WinRTBridge.GCHandledObjects.GCHandleToObject(instance))).Write(*(float*)args);
             return -1;
         }
       
@@ -148,7 +140,7 @@ namespace Analytics {
         /// as length 0.
         /// </summary>
         public static unsafe long WriteStringFromAbi(long instance, long* args) {
-            ((global::Analytics.IDataWriter)(WinRTBridge.GCHandledObjects.GCHandleToObject(instance))).Write(((string)(global::System.Runtime.InteropServices.Marshal.PtrToStringUni(((global::System.IntPtr)(*((long*)(args + 0))))))));
+            ((global::Analytics.IDataWriter)(WinRTBridge.GCHandledObjects.GCHandleToObject(instance))).Write(global::System.Runtime.InteropServices.Marshal.PtrToStringUni((global::System.IntPtr)(*args)));
             return -1;
         }
       
@@ -161,7 +153,7 @@ namespace Analytics {
         /// The slot holds a pointer to the DateTime, not the value itself.
         /// </summary>
         public static unsafe long WriteDateTimeFromAbi(long instance, long* args) {
-            ((global::Analytics.IDataWriter)(WinRTBridge.GCHandledObjects.GCHandleToObject(instance))).WriteDateTime(((global::System.DateTime)(*((((global::System.DateTime*)(*((long*)(args + 0)))))))));
+            ((global::Analytics.IDataWriter)(WinRTBridge.GCHandledObjects.GCHandleToObject(instance))).WriteDateTime(*(global::System.DateTime*)(*args));
             return -1;
         }
     }

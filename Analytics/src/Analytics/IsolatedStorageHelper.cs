@@ -173,8 +173,7 @@ namespace Analytics
                 // T needs a public parameterless constructor, or CreateInstance throws here and
                 // the load yields default.
                 T obj = Activator.CreateInstance<T>();
-                obj
-                    .ReceiveEvent(new BinarySessionReader(stream));
+                obj.LoadFrom(new BinarySessionReader(stream));
 
                 return obj;
 
@@ -206,7 +205,7 @@ namespace Analytics
                     // stream is still closed, so a partial file can remain.
                     using (IsolatedStorageFileStream stream = new IsolatedStorageFileStream(fileName, FileMode.Create, instance.FileSystem)) {
                         try {
-                            value.ReceiveResponse(new IDataWriter(stream));
+                            value.WriteTo(new IDataWriter(stream));
                         } catch (Exception e) {
                             Logger.Log(Logger.LogLevel.Error, "Save exception: " + e.StackTrace);
                         }

@@ -56,7 +56,7 @@ namespace Analytics
 
                 Logger.Log("BeginGetResponse");
 
-                IAsyncResult AsyncResult = request.BeginGetResponse(new AsyncCallback(GetAsynchronousCallback), request);
+                request.BeginGetResponse(new AsyncCallback(GetAsynchronousCallback), request);
             }
             catch (Exception exception)
             {

@@ -29,7 +29,7 @@ namespace Analytics
         public static unsafe long NativeAddName(long instance, long* args)
         {
             // The first argument is read as a pointer to a UTF-16 string.
-            AddName(System.Runtime.InteropServices.Marshal.PtrToStringUni(*(global::System.IntPtr*)args));
+            RemoveSession(System.Runtime.InteropServices.Marshal.PtrToStringUni(*(global::System.IntPtr*)args));
             return -1; // void
         }
 
