@@ -37,11 +37,11 @@ namespace Analytics
                     Logger.Log("Talvivik SessionLogHelper.IsResumingSession");
                     if (lastSession != null)
                     {
-                        Logger.Log(string.Concat(new object[] { " sessionContinueSeconds:", SessionSettings.SessionContinueSeconds, " lastSession.EndTime:", lastSession.EndTime, " now:", DateTime.Now }));
+                        Logger.Log(" sessionContinueSeconds:" + SessionSettings.SessionContinueSeconds + " lastSession.EndTime:" + lastSession.EndTime + " now:" + DateTime.Now);
                     }
                     // Resumes only when the stored name matches the latest tracked session and a
                     // positive window is configured; a window of zero turns resuming off.
-                    if (((lastSession != null) && SessionSettings.CurrentSessionStoreName.Equals(lastSession.SessionId)) && (SessionSettings.SessionContinueSeconds > 0))
+                    if (lastSession != null && SessionSettings.CurrentSessionStoreName.Equals(lastSession.SessionId) && SessionSettings.SessionContinueSeconds > 0)
                     {
                         DateTime now = DateTime.Now;
                         // With SessionContinueSeconds 10, a session that ended 7 s ago is resumed,
